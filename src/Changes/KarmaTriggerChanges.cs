@@ -202,6 +202,11 @@ namespace PrimordialMithrix.Changes
 			}
 			orig(ruleDef);
 		}
+
+		private void OnKarmaStart(Action<KarmaManager> orig, KarmaManager self)
+		{
+			orig(self);
+		}
 		/// <summary>
 		/// Returns true at the first network user whose unlockables contain the def. With no users
 		/// connected it returns false.

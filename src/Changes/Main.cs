@@ -22,7 +22,7 @@ using RoR2.EntityLogic;
 using RoR2.Orbs;
 using RoR2.Projectile;
 using RoR2.Skills;
-using RoR2BepInExPack;
+using RoR2BepInExPack; using GameAssetPathsBetter = RoR2BepInExPack.GameAssetPathsBetter;
 using System;
 using System.Collections;
 using System.Collections.Generic;

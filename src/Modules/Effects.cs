@@ -18,7 +18,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.AddressableAssets;
 using PrimordialMithrix.Changes;
-using PrimordialMithrix.Changes.Main;
+using static PrimordialMithrix.Changes.Main;
 
 namespace PrimordialMithrix.Modules
 {
