@@ -150,10 +150,10 @@ namespace PrimordialMithrix.Changes
 		/// </summary>
 		public ConfigEntry<int> KarmaTriggerConfig(string identifier, int value)
         {
-			// Drops the first five characters to form the config key, so "BraleriaPillarSkipTrigger"
-			// is stored as "PillarSkipTrigger". Every identifier declared in this class is longer
-			// than five characters.
-			string correctedIdentifier = identifier.Remove(0, 5);
+			// Drops the eight-character "Braleria" prefix to form the config key, so
+			// "BraleriaPillarSkipTrigger" is stored as "PillarSkipTrigger". Every identifier declared
+			// in this class is longer than eight characters.
+			string correctedIdentifier = identifier.Remove(0, 8);
 			ConfigEntry<int> section = Config.cfg.Bind<int>("Karma Triggers", correctedIdentifier, value, "Sets the amount of Karma to recieve from this trigger. Set to 0 to disable the trigger.");
 			return section;
         }
