@@ -821,7 +821,7 @@ namespace PrimordialMithrix.Changes
                 if (ilcursor.TryGotoNext(x => x.MatchLdcI4(2))
                     )
                 {
-                    ilcursor.Next.Operand = 1;
+                    ilcursor.Next.OpCode = OpCodes.Ldc_I4_1;
                 }
                 else
                 {
