@@ -75,6 +75,11 @@ public static class Game
         return body;
     }
 
+    public static void Near(Vector3 expected, Vector3 actual, float tolerance = 1e-3f)
+    {
+        Assert.True(Vector3.Distance(expected, actual) < tolerance, "expected " + expected + ", got " + actual);
+    }
+
     public static CharacterBody Player(Vector3 position)
     {
         return Spawn("PlayerBody", position, TeamIndex.Player, true);

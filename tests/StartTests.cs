@@ -15,7 +15,7 @@ public class StartTests
         Assert.Equal(11, started.contentPack.effectDefs.Length);
         Assert.Equal(4, started.contentPack.buffDefs.Length);
         Assert.Equal(7, started.contentPack.projectilePrefabs.Length);
-        Assert.Equal(48, Main.hooks.Select(h => h.Method).Distinct().Count());
+        Assert.Equal(49, Main.hooks.Select(h => h.Method).Distinct().Count());
         Assert.All(Main.hooks, h => Assert.NotEmpty(Harmony.GetPatchInfo(h.Method).Prefixes));
         Assert.Equal(5, Main.ILhooks.Select(h => h.Method).Distinct().Count());
         Assert.All(Main.ILhooks, h => Assert.NotEmpty(Harmony.GetPatchInfo(h.Method).Transpilers));

@@ -520,6 +520,7 @@ namespace PrimordialMithrix.Changes
             // phase-three spawn handling, and OnPhase4Enter and OnPhase4Update manage the safe
             // zones, the pillars and the fog damage ramp.
             hooks.Add(new Hook(method6, new Action<Action<Phase2>, Phase2>(OnPhase2Enter)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(Phase2), "OnExit"), new Action<Action<Phase2>, Phase2>(OnPhase2Exit)));
 
             MethodInfo method7 = AccessTools.Method(typeof(Phase3), "OnSpawnedServer");
             hooks.Add(new Hook(method7, new Action<Action<Phase3, GameObject>, Phase3, GameObject>(OnPhase3Spawned)));
