@@ -75,6 +75,27 @@ public static class Game
         return body;
     }
 
+    /// <summary>
+    /// The boss with the model children its states aim from.
+    /// </summary>
+    public static CharacterBody Boss(string bodyName = "BrotherBody")
+    {
+        CharacterBody boss = Spawn(bodyName, Vector3.zero);
+        foreach ((string child, Vector3 position) in new[] { ("WeaponSlamMuzzle", new Vector3(0f, 0f, 5f)), ("SprintBashMuzzle", new Vector3(0f, 1f, 3f)),
+            ("MuzzleLeft", new Vector3(-1f, 2f, 1f)), ("MuzzleRight", new Vector3(1f, 2f, 1f)), ("MuzzleMortar", new Vector3(0f, 3f, 0f)), ("CenterOfArena", new Vector3(100f, 0f, 100f)) })
+        {
+            new GameObject(child).transform.SetParent(boss.modelLocator.modelTransform, false);
+            boss.modelLocator.modelTransform.Find(child).position = position;
+        }
+        return boss;
+    }
+
+    public static T Enter<T>(CharacterBody body, T state) where T : EntityStates.EntityState
+    {
+        body.GetComponent<EntityStateMachine>().SetState(state);
+        return state;
+    }
+
     public static void Near(Vector3 expected, Vector3 actual, float tolerance = 1e-3f)
     {
         Assert.True(Vector3.Distance(expected, actual) < tolerance, "expected " + expected + ", got " + actual);

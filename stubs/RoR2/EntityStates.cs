@@ -425,8 +425,8 @@ namespace EntityStates.BrotherMonster
 
     public class UltChannelState : BaseState
     {
-        public static BrotherUltPattern patternLeft = StandInCatalog.UltPattern("BrotherUltPatternLeft");
-        public static BrotherUltPattern patternRight = StandInCatalog.UltPattern("BrotherUltPatternRight");
+        public static BrotherUltPattern patternLeft = StandInCatalog.UltPattern("BrotherUltPatternLeft", 1);
+        public static BrotherUltPattern patternRight = StandInCatalog.UltPattern("BrotherUltPatternRight", 1);
         public static BrotherUltPattern patternStatic = StandInCatalog.Get<BrotherUltPattern>(RoR2_Base_Brother.Ult_default_asset);
         public static SkillDef replacementSkillDef = new SkillDef { name = "UltChannel" };
         public int wavesFired;

@@ -172,15 +172,16 @@ namespace RoR2
             return ghost;
         }
 
-        public static BrotherUltPattern UltPattern(string name, GameObject projectile = null)
+        /// <summary>
+        /// A pattern of the given number of entries, each 8 ult projectiles 45 degrees apart.
+        /// </summary>
+        public static BrotherUltPattern UltPattern(string name, int entries, GameObject projectile = null)
         {
-            BrotherUltPattern pattern = new BrotherUltPattern { name = name };
-            projectile = projectile ? projectile : Get<GameObject>(RoR2_Base_Brother.BrotherUltTubeProjectile_prefab);
-            pattern.projectileData = new[]
+            BrotherUltPattern pattern = new BrotherUltPattern { name = name, projectileData = new BrotherUltPattern.ProjectileData[entries] };
+            for (int i = 0; i < entries; i++)
             {
-                new BrotherUltPattern.ProjectileData { projectilePrefab = projectile, projectileCount = 8, angleOffset = 45f, damageCoefficient = 1f },
-                new BrotherUltPattern.ProjectileData { projectilePrefab = projectile, projectileCount = 4, angleOffset = 90f, damageCoefficient = 1f }
-            };
+                pattern.projectileData[i] = new BrotherUltPattern.ProjectileData { projectilePrefab = projectile ? projectile : Get<GameObject>(RoR2_Base_Brother.BrotherUltTubeProjectile_prefab), projectileCount = 8, angleOffset = 45f, damageCoefficient = 1f };
+            }
             return pattern;
         }
 
@@ -299,7 +300,7 @@ namespace RoR2
             catalog[RoR2_Base_Brother_Karma.matLunarTornado_mat] = new Material { name = "matLunarTornado" };
 
             // The patterns and the first stages of a loop.
-            catalog[RoR2_Base_Brother.Ult_default_asset] = UltPattern("Ult_default", (GameObject)catalog[RoR2_Base_Brother.BrotherUltTubeProjectile_prefab]);
+            catalog[RoR2_Base_Brother.Ult_default_asset] = UltPattern("Ult_default", 2, (GameObject)catalog[RoR2_Base_Brother.BrotherUltTubeProjectile_prefab]);
             SceneCollection stage1 = new SceneCollection { name = "loopSgStage1" };
             stage1.sceneEntries = new[]
             {
