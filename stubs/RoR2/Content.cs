@@ -4,7 +4,6 @@
  * and the static Util helpers. Indices are handed out in creation order.
  */
 using System.Collections.Generic;
-using RoR2BepInExPack.GameAssetPathsBetter;
 using UnityEngine;
 
 namespace RoR2

@@ -84,11 +84,6 @@ namespace RoR2
     {
         public enum FalloffModel { None, Linear, SweetSpot }
 
-        public struct Result
-        {
-            public int hitCount;
-        }
-
         public static readonly List<BlastAttack> fired = new List<BlastAttack>();
 
         public GameObject attacker, inflictor;
@@ -97,10 +92,9 @@ namespace RoR2
         public Vector3 position, bonusForce;
         public FalloffModel falloffModel = FalloffModel.Linear;
 
-        public Result Fire()
+        public void Fire()
         {
             fired.Add((BlastAttack)MemberwiseClone());
-            return default(Result);
         }
     }
 }

@@ -10,7 +10,6 @@ using System.Runtime.CompilerServices;
 using RoR2.PostProcessing;
 using RoR2.Projectile;
 using UnityEngine;
-using UnityEngine.Networking;
 
 namespace RoR2
 {
@@ -231,22 +230,16 @@ namespace RoR2
     }
 
     /// <summary>
-    /// The screen post-process renderer is not rebuilt; it only counts the props it was asked to
-    /// extend and clear.
+    /// The screen post-process renderer is not rebuilt; its calls do nothing here.
     /// </summary>
     public static class ScreenDamagePPRenderer
     {
-        public static int extendedProps;
-        public static int clearedProps;
-
         public static void ExtendTemporaryProps()
         {
-            extendedProps++;
         }
 
         public static void ClearTemporaryProps(ScreenDamageCalculator calculator)
         {
-            clearedProps++;
         }
     }
 }

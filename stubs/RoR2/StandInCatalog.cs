@@ -6,7 +6,6 @@
  */
 using System;
 using System.Collections.Generic;
-using EntityStates;
 using Rewired.ComponentControls.Effects;
 using RoR2.CharacterAI;
 using RoR2.EntityLogic;

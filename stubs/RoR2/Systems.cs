@@ -7,7 +7,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using RoR2.ContentManagement;
 using UnityEngine;
 using UnityEngine.Events;
 

@@ -26,21 +26,18 @@ namespace UnityEngine
         public static float Pow(float f, float p) => MathF.Pow(f, p);
         public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
         public static float Clamp01(float value) => Clamp(value, 0f, 1f);
-        public static bool Approximately(float a, float b) => MathF.Abs(b - a) < MathF.Max(1e-6f * MathF.Max(MathF.Abs(a), MathF.Abs(b)), 1e-6f);
     }
 
     public static class Time
     {
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float time { get; set; }
-        public static float deltaTime => fixedDeltaTime;
     }
 
     public static class Random
     {
         public static System.Random generator = new System.Random();
 
-        public static void InitState(int seed) => generator = new System.Random(seed);
 
         public static float value => (float)generator.NextDouble();
 
@@ -78,7 +75,6 @@ namespace UnityEngine
         public static Color red => new Color(1f, 0f, 0f);
         public static Color blue => new Color(0f, 0f, 1f);
         public static Color white => new Color(1f, 1f, 1f);
-        public static Color black => new Color(0f, 0f, 0f);
         public static Color clear => new Color(0f, 0f, 0f, 0f);
 
         public static bool operator ==(Color x, Color y) => x.Equals(y);

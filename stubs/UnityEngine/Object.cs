@@ -21,7 +21,6 @@ namespace UnityEngine
             set { objectName = value; }
         }
 
-        public int GetInstanceID() => instanceId;
 
         // Live = a real reference that has not been destroyed; everything else acts as null.
         public static bool IsLive(Object obj) => !(obj is null) && !obj.isDestroyed;

@@ -159,12 +159,6 @@ namespace UnityEngine
         public float endWidth = 1f;
         public Vector3[] positions = new Vector3[2];
 
-        public int positionCount
-        {
-            get { return positions.Length; }
-            set { Array.Resize(ref positions, value); }
-        }
-
         public void SetPosition(int index, Vector3 position) => positions[index] = position;
 
         public Vector3 GetPosition(int index) => positions[index];

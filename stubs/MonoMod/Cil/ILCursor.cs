@@ -28,11 +28,6 @@ namespace MonoMod.Cil
             get { return Index < Context.Instrs.Count ? Context.Instrs[Index] : null; }
         }
 
-        public Instruction Prev
-        {
-            get { return Index > 0 ? Context.Instrs[Index - 1] : null; }
-        }
-
         public bool TryGotoNext(params Func<Instruction, bool>[] predicates)
         {
             return TryGotoNext(MoveType.Before, predicates);
