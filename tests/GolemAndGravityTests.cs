@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using EntityStates;
 using EntityStates.BrotherMonster.Weapon.LunarGolem;
@@ -99,50 +100,59 @@ public class GolemAndGravityTests
     [Fact]
     public void TheBarrageFiresFourBlastsAlongTheLockedLinesThenSelfDestructs()
     {
-        Game.NewScene(0, 2);
-        Physics.ground.Add(new GroundPlane { height = 0f });
-        CharacterBody player = Game.Player(new Vector3(0f, 0f, 20f));
-        CharacterBody golem = Golem(player);
-        EntityStateMachine machine = golem.GetComponent<EntityStateMachine>();
-        GolemLaserManager lasers = null;
-        Game.Enter(golem, new ChargeBarrage());
-        StandInEngine.Step(77);
-        lasers = golem.GetComponent<GolemLaserManager>();
-
-        FireBarrage first = (FireBarrage)machine.state;
-        Assert.Equal((0, 3), (first.refireIndex, FireBarrage.refireCount));
-        Game.Near(lasers.laserDirections[0], first.initialAimRay.direction);
-        player.transform.position = new Vector3(10f, 0f, 20f);
-        StandInEngine.Step(5);
-        Assert.Equal(((first.fixedAge - Time.fixedDeltaTime) / first.aimDelay * 1.5f + 0.2f) * ChargeLaser.laserMaxWidth, lasers.laserLines[0].startWidth, 4);
-        Game.Near(new Vector3(0f, 0f, 20f), lasers.laserPoints[0]);
-        Game.Near(new Vector3(10f, 0f, 20f), lasers.laserPoints[1]);
-
-        StandInEngine.Step(80);
-        Assert.IsType<Idle>(machine.state);
-        Assert.True(golem.healthComponent.alive);
-        Assert.Equal(4, BlastAttack.fired.Count);
-        for (int i = 0; i < 4; i++)
+        foreach (int phase in new[] { 2, 3 })
         {
-            BlastAttack blast = BlastAttack.fired[i];
-            Assert.False(lasers.laserEffects[i].activeSelf);
-            Assert.Equal((BlastAttack.FalloffModel.None, golem.damage * FireBarrage.damageCoefficient, FireBarrage.force * 0.2f, FireBarrage.blastRadius), (blast.falloffModel, blast.baseDamage, blast.baseForce, blast.radius));
-            Assert.Equal(FireBarrage.force, blast.bonusForce.magnitude, 2);
-            Game.Near(i == 0 ? new Vector3(0f, 0f, 20f) : new Vector3(10f, 0f, 20f), blast.position, 0.05f);
+            Game.NewScene(0, phase);
+            Physics.ground.Add(new GroundPlane { height = 0f });
+            CharacterBody player = Game.Player(new Vector3(0f, 0f, 20f));
+            CharacterBody golem = Golem(player);
+            EntityStateMachine machine = golem.GetComponent<EntityStateMachine>();
+            GolemLaserManager lasers = null;
+            Game.Enter(golem, new ChargeBarrage());
+            StandInEngine.Step(77);
+            lasers = golem.GetComponent<GolemLaserManager>();
+
+            FireBarrage first = (FireBarrage)machine.state;
+            Assert.Equal((0, 3), (first.refireIndex, FireBarrage.refireCount));
+            Game.Near(lasers.laserDirections[0], first.initialAimRay.direction);
+            player.transform.position = new Vector3(10f, 0f, 20f);
+            StandInEngine.Step(5);
+            Assert.Equal(((first.fixedAge - Time.fixedDeltaTime) / first.aimDelay * 1.5f + 0.2f) * ChargeLaser.laserMaxWidth, lasers.laserLines[0].startWidth, 4);
+            Game.Near(new Vector3(0f, 0f, 20f), lasers.laserPoints[0]);
+            Game.Near(new Vector3(10f, 0f, 20f), lasers.laserPoints[1]);
+
+            List<System.Type> states = new List<System.Type>();
+            for (int frame = 0; frame < 130; frame++)
+            {
+                StandInEngine.Step(1);
+                states.Add(machine.state.GetType());
+            }
+            // In phase 2 Destroy returns to main on its first update; in phase 3 the game's Destroy kills the golem.
+            Assert.Equal(new[] { typeof(FireBarrage), typeof(Destroy), typeof(Idle) }, states.Distinct());
+            Assert.Equal(phase == 2, states.Count(s => s == typeof(Destroy)) == 1);
+            Assert.Equal(phase == 2, golem.healthComponent.alive);
+            Assert.Equal(4, BlastAttack.fired.Count);
+            for (int i = 0; i < 4; i++)
+            {
+                BlastAttack blast = BlastAttack.fired[i];
+                Assert.False(lasers.laserEffects[i].activeSelf);
+                Assert.Equal((BlastAttack.FalloffModel.None, golem.damage * FireBarrage.damageCoefficient, FireBarrage.force * 0.2f, FireBarrage.blastRadius), (blast.falloffModel, blast.baseDamage, blast.baseForce, blast.radius));
+                Assert.Equal(FireBarrage.force, blast.bonusForce.magnitude, 2);
+                Game.Near(i == 0 ? new Vector3(0f, 0f, 20f) : new Vector3(10f, 0f, 20f), blast.position, 0.05f);
+            }
+            Assert.Equal(new[] { FireBarrage.FireLeftShotStateHash, FireBarrage.FireRightShotStateHash, FireBarrage.FireLeftShotStateHash, FireBarrage.FireRightShotStateHash },
+                golem.modelLocator.modelTransform.GetComponent<Animator>().played.Select(p => p.stateNameHash));
+            Assert.Equal(4, EffectManager.spawned.Count(e => e.prefab == FireBarrage.tracerEffectPrefab));
+            Assert.Equal(4, EffectManager.spawned.Count(e => e.prefab == FireBarrage.hitEffectPrefab));
+            Assert.Equal(new[] { "MuzzleLT", "MuzzleRT", "MuzzleLB", "MuzzleRB" }, EffectManager.spawned.Where(e => e.prefab == FireBarrage.effectPrefab).Select(e => e.muzzleName));
+            Assert.Single(EffectManager.spawned, e => e.prefab == FireBarrage.dustEffectPrefab);
         }
-        Assert.Equal(new[] { FireBarrage.FireLeftShotStateHash, FireBarrage.FireRightShotStateHash, FireBarrage.FireLeftShotStateHash, FireBarrage.FireRightShotStateHash },
-            golem.modelLocator.modelTransform.GetComponent<Animator>().played.Select(p => p.stateNameHash));
-        Assert.Equal(4, EffectManager.spawned.Count(e => e.prefab == FireBarrage.tracerEffectPrefab));
-        Assert.Equal(4, EffectManager.spawned.Count(e => e.prefab == FireBarrage.hitEffectPrefab));
-        Assert.Equal(new[] { "MuzzleLT", "MuzzleRT", "MuzzleLB", "MuzzleRB" }, EffectManager.spawned.Where(e => e.prefab == FireBarrage.effectPrefab).Select(e => e.muzzleName));
-        Assert.Single(EffectManager.spawned, e => e.prefab == FireBarrage.dustEffectPrefab);
 
         Game.NewScene(0, 2);
-        player = Game.Player(new Vector3(0f, 5f, 20f));
-        golem = Golem(player);
-        Game.Enter(golem, new ChargeBarrage());
+        CharacterBody shooter = Golem(Game.Player(new Vector3(0f, 5f, 20f)));
+        Game.Enter(shooter, new ChargeBarrage());
         StandInEngine.Step(77 + 12);
-        Vector3 start = golem.GetComponent<GolemLaserManager>().laserLines[0].GetPosition(0);
+        Vector3 start = shooter.GetComponent<GolemLaserManager>().laserLines[0].GetPosition(0);
         Assert.Equal(1002.5f, Vector3.Distance(start, BlastAttack.fired.Single().position), 1);
     }
 

@@ -2845,7 +2845,8 @@ namespace PrimordialMithrix.Changes
         /// <summary>
         /// Updates the four lines on every tick before the hooked update runs. The line for the
         /// shot being fired stops tracking and widens toward its stored point; the others keep
-        /// following the target.
+        /// following the target. A state that moved to Destroy on entry skips the hooked update,
+        /// which would otherwise replace Destroy with main.
         /// </summary>
         public void OnGolemBarrageUpdate(Action<FireBarrage> orig, FireBarrage self)
         {
@@ -2912,7 +2913,7 @@ namespace PrimordialMithrix.Changes
                     }
                 }
             }
-            orig(self);
+            if (self.refireIndex < 4) orig(self);
         }
 
         /// <summary>
