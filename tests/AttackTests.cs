@@ -8,6 +8,7 @@ using RoR2;
 using RoR2.EntityLogic;
 using RoR2.Orbs;
 using RoR2.Projectile;
+using RoR2BepInExPack.GameAssetPathsBetter;
 using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
@@ -157,7 +158,7 @@ public class AttackTests
         foreach ((float attackSpeed, float duration) in new[] { (2f, 0.6f), (5f, 0.5f) })
         {
             Game.NewScene();
-            CharacterBody hurt = Game.Boss("BrotherHurtBody");
+            CharacterBody hurt = Game.Boss(RoR2_Base_Brother.BrotherHurtMaster_prefab);
             hurt.attackSpeed = attackSpeed;
 
             FireLunarShardsHurt shards = Game.Enter(hurt, new FireLunarShardsHurt());
@@ -259,6 +260,12 @@ public class AttackTests
         {
             Game.NewScene(karma);
             CharacterBody boss = Game.Boss();
+            // The arena centre is the scene's, named in its SceneInfo's child locator.
+            GameObject scene = new GameObject("SceneInfo");
+            scene.AddComponent<ChildLocator>();
+            new GameObject("CenterOfArena").transform.parent = scene.transform;
+            scene.transform.Find("CenterOfArena").position = new Vector3(100f, 0f, 100f);
+            scene.AddComponent<SceneInfo>();
 
             EnterSkyLeap enter = Game.Enter(boss, new EnterSkyLeap());
             enter.AttemptFireSkyLeapBombsAuthority();
@@ -402,7 +409,7 @@ public class AttackTests
         Slam(slam);
         Slam(slam);
 
-        Assert.Equal(98f, boss.healthComponent.health, 3);
+        Assert.Equal(0.98f * boss.healthComponent.fullHealth, boss.healthComponent.health, 3);
         BlastAttack blast = BlastAttack.fired.Single();
         Assert.Equal((new Vector3(1f, 2f, 1f), 10f * slam.damageStat, FistSlam.radius, FistSlam.forceMagnitude), (blast.position, blast.baseDamage, blast.radius, blast.baseForce));
         FireProjectileInfo[] waves = Fired(FistSlam.waveProjectilePrefab);
@@ -426,7 +433,7 @@ public class AttackTests
             Assert.Equal(12, mixed.Length);
             Assert.Equal(crystalWaves, Enumerable.Range(0, 12).Where(i => mixed[i].projectilePrefab == Projectiles.fistCrystalWavePrefab));
         }
-        Assert.Equal(100f, boss.healthComponent.health);
+        Assert.Equal(boss.healthComponent.fullHealth, boss.healthComponent.health);
     }
 
     [Fact]
@@ -448,7 +455,7 @@ public class AttackTests
     {
         Game.NewScene();
         Physics.ground.Add(new GroundPlane { height = 0f });
-        CharacterBody hurt = Game.Boss("BrotherHurtBody");
+        CharacterBody hurt = Game.Boss(RoR2_Base_Brother.BrotherHurtMaster_prefab);
         CharacterBody player = Game.Player(new Vector3(20f, 5f, 20f));
         DeadPlayer();
         GameObject ultProjectile = UltChannelState.patternLeft.projectileData[0].projectilePrefab;

@@ -7,6 +7,7 @@ using System;
 using System.IO;
 using RoR2;
 using RoR2.Projectile;
+using RoR2BepInExPack.GameAssetPathsBetter;
 using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
@@ -76,18 +77,12 @@ public static class Game
     }
 
     /// <summary>
-    /// The boss with the model children its states aim from.
+    /// The boss spawned as the game spawns it, from the catalog's master prefab, whose body's model
+    /// holds the children its states aim from.
     /// </summary>
-    public static CharacterBody Boss(string bodyName = "BrotherBody")
+    public static CharacterBody Boss(string masterAddress = RoR2_Base_Brother.BrotherMaster_prefab)
     {
-        CharacterBody boss = Spawn(bodyName, Vector3.zero);
-        foreach ((string child, Vector3 position) in new[] { ("WeaponSlamMuzzle", new Vector3(0f, 0f, 5f)), ("SprintBashMuzzle", new Vector3(0f, 1f, 3f)),
-            ("MuzzleLeft", new Vector3(-1f, 2f, 1f)), ("MuzzleRight", new Vector3(1f, 2f, 1f)), ("MuzzleMortar", new Vector3(0f, 3f, 0f)), ("CenterOfArena", new Vector3(100f, 0f, 100f)) })
-        {
-            new GameObject(child).transform.SetParent(boss.modelLocator.modelTransform, false);
-            boss.modelLocator.modelTransform.Find(child).position = position;
-        }
-        return boss;
+        return UnityEngine.Object.Instantiate(StandInCatalog.Get<GameObject>(masterAddress)).GetComponent<CharacterMaster>().SpawnBody(Vector3.zero, Quaternion.identity);
     }
 
     public static T Enter<T>(CharacterBody body, T state) where T : EntityStates.EntityState

@@ -265,6 +265,15 @@ namespace RoR2
             brotherBody.GetComponent<CharacterBody>().baseMaxHealth = 1000f;
             GameObject brotherHurtBody = Body("BrotherHurtBody");
             brotherHurtBody.GetComponent<CharacterBody>().baseMoveSpeed = 10f;
+            // The model children the boss's states aim and fire from.
+            foreach (GameObject body in new[] { brotherBody, brotherHurtBody })
+            {
+                Child(body, "Model/WeaponSlamMuzzle").transform.localPosition = new Vector3(0f, 0f, 5f);
+                Child(body, "Model/SprintBashMuzzle").transform.localPosition = new Vector3(0f, 1f, 3f);
+                Child(body, "Model/MuzzleLeft").transform.localPosition = new Vector3(-1f, 2f, 1f);
+                Child(body, "Model/MuzzleRight").transform.localPosition = new Vector3(1f, 2f, 1f);
+                Child(body, "Model/MuzzleMortar").transform.localPosition = new Vector3(0f, 3f, 0f);
+            }
             catalog[RoR2_Base_Brother.BrotherBody_prefab] = brotherBody;
             catalog[RoR2_Base_Brother.BrotherHurtBody_prefab] = brotherHurtBody;
             catalog[RoR2_Base_Brother.BrotherMaster_prefab] = Master("BrotherMaster", brotherBody, "Sprint", "Leap to Center", "CastUlt", "SprintBash");
