@@ -259,6 +259,7 @@ public class GolemAndGravityTests
     [Fact]
     public void GravityDebuffsSpareTheirTargetFallDamage()
     {
+        _ = Game.Started;
         foreach ((BuffDef debuff, float damageTaken) in new[] { (Buffs.GravityDebuff, 0f), (Buffs.GravityIntenseDebuff, 0f), ((BuffDef)null, 60f) })
         {
             Game.NewScene();

@@ -74,6 +74,7 @@ public class KarmaTests
     [Fact]
     public void TheStartingKarmaRuleDefaultsToItsSecondChoice()
     {
+        _ = Game.Started;
         RuleDef karmaRule = new RuleDef { globalName = "Karma.InitialLevel" };
         RuleDef otherRule = new RuleDef { globalName = "Difficulty", defaultChoiceIndex = 2 };
 
