@@ -51,6 +51,7 @@ public class AttackTests
     [Fact]
     public void HammerSlamBlastsOtherLevelsAndFiresWavesByPhase()
     {
+        _ = Game.Started;
         int delayedEvents = 0;
         void Count() => delayedEvents++;
         Effects.hammerBlastPrefab.GetComponent<DelayedEvent>().action.AddListener(Count);
@@ -94,6 +95,15 @@ public class AttackTests
                 Assert.Empty(firePool);
             }
         }
+
+        Game.NewScene();
+        NetworkServer.active = false;
+        Game.Player(new Vector3(3f, 50f, 5f));
+        Game.Enter(Game.Boss(), new WeaponSlam { isAuthority = false });
+        StandInEngine.Step(51);
+        Assert.Equal(++slams, delayedEvents);
+        Assert.Empty(BlastAttack.fired);
+        Assert.Empty(EffectManager.spawned);
         Effects.hammerBlastPrefab.GetComponent<DelayedEvent>().action.RemoveListener(Count);
     }
 

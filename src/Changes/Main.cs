@@ -1025,10 +1025,10 @@ namespace PrimordialMithrix.Changes
                             delayedEvent.Call();
                         }
 
-                        // Extra blasts reach bodies on other levels. Every master whose body's
-                        // core is between radius and 100 units above or below the hammer, and
-                        // within 1.3 × radius horizontally, gets a blast at the hammer's
-                        // horizontal position and that body's height.
+                        // Extra blasts reach bodies on other levels. On the authority, every
+                        // master whose body's core is between radius and 100 units above or below
+                        // the hammer, and within 1.3 × radius horizontally, gets a blast at the
+                        // hammer's horizontal position and that body's height.
                         ReadOnlyCollection<CharacterMaster> members = CharacterMaster.readOnlyInstancesList;
                         float radius = WeaponSlam.radius;
                         // Distances are compared squared to avoid square roots. For example, a
@@ -1048,7 +1048,7 @@ namespace PrimordialMithrix.Changes
                                 {
                                     Vector3 corePosition = characterMaster.GetBody().corePosition;
                                     float num = Mathf.Abs(corePosition.y - muzzleTransform.position.y);
-                                    bool flag3 = num <= 100 && num >= radius;
+                                    bool flag3 = self.isAuthority && num <= 100 && num >= radius;
                                     if (flag3)
                                     {
                                         position.y = corePosition.y;
