@@ -405,6 +405,17 @@ public class AttackTests
         FireProjectileInfo[] secondRing = Fired(Projectiles.flamePillarMovingPrefab).Skip(pillarRingCount).ToArray();
         Assert.Equal(pillarRingCount, secondRing.Length);
         Assert.Equal(180f / pillarRingCount, Heading(secondRing[0]) - Heading(firstRing[0]), 2);
+
+        Game.NewScene(0, 3);
+        NetworkServer.active = false;
+        boss = Game.Boss();
+        boss.AddBuff(Buffs.FireWaveBuff);
+        Slam(Game.Enter(boss, new FistSlam { isAuthority = false }));
+        StandInEngine.Step(30);
+        Assert.True(boss.HasBuff(Buffs.FireWaveBuff));
+        Assert.Equal(0, boss.skillLocator.secondary.stock);
+        Assert.Empty(ProjectileManager.instance.fired);
+        Assert.DoesNotContain(EffectManager.spawned, e => e.prefab == FistSlam.slamImpactEffect);
     }
 
     [Fact]

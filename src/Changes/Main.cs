@@ -2265,9 +2265,10 @@ namespace PrimordialMithrix.Changes
 
             if (self.modelAnimator && self.modelAnimator.GetFloat("fist.hitBoxActive") > 0.5f && !self.hasAttacked)
             {
-                // The buffed slam consumes the buff, starts two pillar rings on a coroutine and
-                // fires 12 ring crystals 20 units out. This path has no blast and no health cost.
-                if (flag)
+                // On the authority, the buffed slam consumes the buff, starts two pillar rings on a
+                // coroutine and fires 12 ring crystals 20 units out. This path has no blast and no
+                // health cost, and other peers do nothing.
+                if (flag && self.isAuthority)
                 {
                     self.characterBody.RemoveBuff(Modules.Buffs.FireWaveBuff);
                     self.characterBody.StartCoroutine(FirePillarWaves(self));
@@ -2284,7 +2285,7 @@ namespace PrimordialMithrix.Changes
                     // Gives back one stock of the secondary skill.
                     self.skillLocator.secondary.AddOneStock();
                 }
-                else
+                else if (!flag)
                 {
                     if (self.chargeInstance)
                     {
