@@ -5,6 +5,7 @@ using EntityStates.BrotherMonster;
 using EntityStates.BrotherMonster.Weapon;
 using PrimordialMithrix.Modules;
 using RoR2;
+using RoR2.CharacterAI;
 using RoR2.EntityLogic;
 using RoR2.Orbs;
 using RoR2.Projectile;
@@ -495,6 +496,13 @@ public class AttackTests
         StandInEngine.Step(25);
         Assert.Equal(18, Fired(ultProjectile).Length);
         Assert.IsType<Idle>(hurt.GetComponent<EntityStateMachine>().state);
+
+        CharacterBody enemy = Game.Player(new Vector3(-40f, 0f, -40f));
+        hurt.master.GetComponent<BaseAI>().currentEnemy = new BaseAI.Target { characterBody = enemy };
+        ProjectileManager.instance.fired.Clear();
+        Game.Enter(hurt, new LunarExploderMortarStorm());
+        StandInEngine.Step(40);
+        Assert.Contains(Fired(ultProjectile)[0].position - enemy.transform.position, pizzaLocations);
     }
 
     [Fact]

@@ -2578,9 +2578,9 @@ namespace PrimordialMithrix.Changes
         };
 
         /// <summary>
-        /// Authority only. It targets the current enemy of a BaseAI found on this object, otherwise
-        /// the first player. The burst is centred on the target plus the next offset, dropped onto
-        /// the ground below.
+        /// Authority only. It targets the current enemy of the BaseAI on the body's master,
+        /// otherwise the first player. The burst is centred on the target plus the next offset,
+        /// dropped onto the ground below.
         /// </summary>
         public void MortarFireWave(LunarExploderMortarStorm self)
         {
@@ -2588,9 +2588,9 @@ namespace PrimordialMithrix.Changes
             {
                 CharacterBody body = null;
 
-                if (self.GetComponent<BaseAI>() != null && self.GetComponent<BaseAI>().currentEnemy != null)
+                if (self.characterBody.master.GetComponent<BaseAI>() != null && self.characterBody.master.GetComponent<BaseAI>().currentEnemy != null)
                 {
-                    body = self.GetComponent<BaseAI>().currentEnemy.characterBody;
+                    body = self.characterBody.master.GetComponent<BaseAI>().currentEnemy.characterBody;
                 }
 
                 if (body == null && PlayerCharacterMasterController.instances.Count > 0)
