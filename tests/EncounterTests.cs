@@ -160,6 +160,13 @@ public class EncounterTests
         Assert.Contains(freed, Constructs().Select(m => m.GetBody().transform.position));
         leaper.SetState(new ExitSkyLeap());
         Assert.Equal(4, Constructs().Length);
+
+        Game.NewScene();
+        NetworkServer.active = false;
+        EntityStateMachine client = Game.Spawn("BrotherBody", Vector3.zero).GetComponent<EntityStateMachine>();
+        client.SetState(new SkySpawnState { isAuthority = false });
+        client.SetState(new ExitSkyLeap { isAuthority = false });
+        Assert.Empty(Constructs());
     }
 
     [Fact]

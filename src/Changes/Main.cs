@@ -1396,14 +1396,14 @@ namespace PrimordialMithrix.Changes
         }
 
         /// <summary>
-        /// After the hooked sky spawn, refills every empty construct slot. In phase three the
-        /// authority also fires a ring of waves and 12 flame pillars, and from karma 6 also 12
-        /// pairs of crawler shockwaves.
+        /// After the hooked sky spawn, the server refills every empty construct slot. In phase
+        /// three the authority also fires a ring of waves and 12 flame pillars, and from karma 6
+        /// also 12 pairs of crawler shockwaves.
         /// </summary>
         private void OnSpawnEnter(Action<SkySpawnState> orig, SkySpawnState self)
         {
             orig(self);
-            ConstructManager.SpawnConstructs(4);
+            if (NetworkServer.active) ConstructManager.SpawnConstructs(4);
 
             if (PhaseCounter.instance && PhaseCounter.instance.phase == 3 && self.isAuthority)
             {
@@ -1450,7 +1450,7 @@ namespace PrimordialMithrix.Changes
         /// Replaces ExitSkyLeap.OnEnter. It picks a random horizontal spire direction, sets a
         /// karma-based duration, limits spires, plays the animation, and the authority fires the
         /// first ring. Phantoms kill themselves right after firing. In phase three the special
-        /// skill is overridden with the ult, and up to two constructs are refilled.
+        /// skill is overridden with the ult, and the server refills up to two constructs.
         /// </summary>
         private void OnSkyLeapEnter(Action<ExitSkyLeap> orig, ExitSkyLeap self)
         {
@@ -1513,7 +1513,7 @@ namespace PrimordialMithrix.Changes
             // OnSkyLeapUpdate; it starts at zero right after the first ring.
             self.durationUntilRecastInterrupt = 0f;
 
-            ConstructManager.SpawnConstructs(2);
+            if (NetworkServer.active) ConstructManager.SpawnConstructs(2);
         }
 
         /// <summary>
