@@ -1856,16 +1856,18 @@ namespace PrimordialMithrix.Changes
         public float p4Stopwatch;
 
         /// <summary>
-        /// Resets the crystal wave rotation, runs the hooked entry, creates both safe zones once at
-        /// the arena centre, and makes every blocking pillar sink with a staggered start.
+        /// Resets the crystal wave rotation, runs the hooked entry, on the server creates both safe
+        /// zones once at the arena centre, and makes every blocking pillar sink with a staggered
+        /// start.
         /// </summary>
         private void OnPhase4Enter(Action<Phase4> orig, Phase4 self)
         {
             waveCounter = 0;
             orig(self);
-            // Zones are created only when none exists or the old one was destroyed, so entering
-            // phase four again reuses them. Both get radius 145, overriding the prefab radii.
-            if (!safeZoneInstance)
+            // Zones are created on the server only when none exists or the old one was destroyed,
+            // so entering phase four again reuses them. Both get radius 145, overriding the prefab
+            // radii.
+            if (!safeZoneInstance && NetworkServer.active)
             {
                 safeZoneInstance = UnityEngine.Object.Instantiate<GameObject>(zonePrefab, self.childLocator.FindChild("CenterOfArena").position, self.childLocator.FindChild("CenterOfArena").rotation);
                 safeZoneInstance.GetComponent<SphereZone>().radius = 145;
