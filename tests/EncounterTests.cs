@@ -337,9 +337,8 @@ public class EncounterTests
         GameObject left = Fire(Projectiles.shockwaveCrawlerLeft);
         GameObject right = Fire(Projectiles.shockwaveCrawlerRight);
         StandInEngine.Step(25);
-        Assert.Equal(30f, left.transform.position.magnitude, 3);
-        Assert.Equal(30f, right.transform.position.magnitude, 3);
-        Assert.True(left.transform.position.z < -1f && right.transform.position.z > 1f);
+        Game.Near(Quaternion.AngleAxis(-10f, Vector3.up) * Vector3.forward * 30f + Vector3.up * 3f, left.transform.position);
+        Game.Near(Quaternion.AngleAxis(10f, Vector3.up) * Vector3.forward * 30f + Vector3.up * 3f, right.transform.position);
         StandInEngine.Step(220);
         Assert.True(energized);
         StandInEngine.Step(10);

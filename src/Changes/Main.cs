@@ -3234,13 +3234,13 @@ namespace PrimordialMithrix.Changes
 
             /// <summary>
             /// Returns a point on a horizontal circle in the XZ plane at the centre's height, with
-            /// the angle given in degrees.
+            /// the angle given in degrees from z towards x, as the start angle is measured.
             /// </summary>
             public Vector3 GetPointOnCircle(Vector3 center, float radius, float angle)
             {
                 float x = (angle * Mathf.Deg2Rad);
-                float newX = center.x + radius * Mathf.Cos(x);
-                float newZ = center.z + radius * Mathf.Sin(x);
+                float newX = center.x + radius * Mathf.Sin(x);
+                float newZ = center.z + radius * Mathf.Cos(x);
                 return new Vector3(newX, center.y, newZ);
             }
 
