@@ -460,7 +460,9 @@ namespace PrimordialMithrix.Modules
             // A null speed or length keeps the value the source tracer already had.
             newTracerEffect.GetComponent<Tracer>().speed = speed != null ? (float)speed : newTracerEffect.GetComponent<Tracer>().speed;
             newTracerEffect.GetComponent<Tracer>().length = length != null ? (float)length : newTracerEffect.GetComponent<Tracer>().length;
-            newTracerEffect.Recolor(color1, color2, widthMult);
+            newTracerEffect.Recolor(color1, color2);
+            if (widthMult != 1)
+                newTracerEffect.Resize(widthMult);
             CreateAndAddEffectDef(newTracerEffect);
 
             return newTracerEffect; 

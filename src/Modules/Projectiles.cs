@@ -100,11 +100,9 @@ namespace PrimordialMithrix.Modules
             fireChildren.childProjectilePrefab = fireChildrenProjectileInfo.childProjectilePrefab;
             fireChildren.childProcCoefficient = fireChildrenProjectileInfo.childProcCoefficient;
             fireChildren.count = fireChildrenProjectileInfo.count + 3;
-            // Both counts are ints, so this is integer division. With a template count of 5 the
-            // new count is 8 and 8 / 5 = 1, which keeps the template's duration. The factor only
-            // reaches 2 when the template count is 3 or less, and a template count of 0 throws
-            // DivideByZeroException.
-            fireChildren.duration = fireChildrenProjectileInfo.duration * (fireChildren.count / fireChildrenProjectileInfo.count);
+            // The duration grows with the count: with a template count of 5 the new count is 8,
+            // so the template's duration is scaled by 8 / 5 = 1.6.
+            fireChildren.duration = fireChildrenProjectileInfo.duration * ((float)fireChildren.count / fireChildrenProjectileInfo.count);
             // The wave is not destroyed when the firing duration ends.
             fireChildren.doNotDestroyOnDuration = true;
             fireChildren.ignoreParentForChainController = fireChildrenProjectileInfo.ignoreParentForChainController;
