@@ -2590,9 +2590,10 @@ namespace PrimordialMithrix.Changes
             {
                 CharacterBody body = null;
 
-                if (self.characterBody.master.GetComponent<BaseAI>() != null && self.characterBody.master.GetComponent<BaseAI>().currentEnemy != null)
+                BaseAI ai = self.characterBody.master.GetComponent<BaseAI>();
+                if (ai != null && ai.currentEnemy != null)
                 {
-                    body = self.characterBody.master.GetComponent<BaseAI>().currentEnemy.characterBody;
+                    body = ai.currentEnemy.characterBody;
                 }
 
                 if (body == null && PlayerCharacterMasterController.instances.Count > 0)
