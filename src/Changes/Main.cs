@@ -480,202 +480,154 @@ namespace PrimordialMithrix.Changes
 
             // ----------- Stagger Immunity -----------
 
-            MethodInfo method = AccessTools.Method(typeof(HealthComponent), "TakeDamageProcess");
             // The IL hook on TakeDamageProcess scales the constant 400 that follows
             // adaptiveArmorValue for the boss and caps large hits on it. OnSetFrozen stops freezes
             // on the boss.
-            ILhooks.Add(new ILHook(method, IL_TakeDamageProcess));
+            ILhooks.Add(new ILHook(AccessTools.Method(typeof(HealthComponent), "TakeDamageProcess"), IL_TakeDamageProcess));
             On.RoR2.SetStateOnHurt.SetFrozen += OnSetFrozen;
 
             // ----------- Adaptive Armor ---------
 
-            MethodInfo method3 = AccessTools.Method(typeof(CharacterBody), "RecalculateStats");
             // IL edits in RecalculateStats and ServerFixedUpdate change constants in brother-only
             // and golem code paths. OnSkillRecharge speeds up the cooldowns of phase-two golems.
-            ILhooks.Add(new ILHook(method3, IL_RecalcStats));
+            ILhooks.Add(new ILHook(AccessTools.Method(typeof(CharacterBody), "RecalculateStats"), IL_RecalcStats));
 
-            MethodInfo method2 = AccessTools.Method(typeof(HealthComponent), "ServerFixedUpdate");
-            ILhooks.Add(new ILHook(method2, IL_HealthUpdate));
+            ILhooks.Add(new ILHook(AccessTools.Method(typeof(HealthComponent), "ServerFixedUpdate"), IL_HealthUpdate));
 
-            MethodInfo method4 = AccessTools.Method(typeof(GenericSkill), "RunRecharge", new Type[] { typeof(float), typeof(bool) });
             // RunRecharge is looked up by its (float, bool) parameter types, and the Hook delegate
             // must match that signature exactly, with orig first.
-            hooks.Add(new Hook(method4, new Action<Action<GenericSkill, float, bool>, GenericSkill, float, bool>(OnSkillRecharge)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(GenericSkill), "RunRecharge", new Type[] { typeof(float), typeof(bool) }), new Action<Action<GenericSkill, float, bool>, GenericSkill, float, bool>(OnSkillRecharge)));
 
             // OnLoad edits SkillDefs after the game has finished loading, so the values are in
             // place before any encounter starts.
             RoR2Application.onLoad += OnLoad;
             // ----------- P1: Step 1 -----------
 
-            MethodInfo method5 = AccessTools.Method(typeof(BrotherEncounterPhaseBaseState), "OnMemberAddedServer");
             // From here on, each Hook wraps a game method. Its handler receives orig and decides
             // whether, when and how to call it; a handler that never calls orig replaces the
             // method's body entirely.
-            hooks.Add(new Hook(method5, new Action<Action<BrotherEncounterPhaseBaseState, CharacterMaster>, BrotherEncounterPhaseBaseState, CharacterMaster>(OnMithrixSpawn)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(BrotherEncounterPhaseBaseState), "OnMemberAddedServer"), new Action<Action<BrotherEncounterPhaseBaseState, CharacterMaster>, BrotherEncounterPhaseBaseState, CharacterMaster>(OnMithrixSpawn)));
 
             // ----------- P2: Golem Waves -----------
 
-            MethodInfo method6 = AccessTools.Method(typeof(Phase2), "OnEnter");
             // Phase hooks: OnPhase2Enter rewrites the phase-two spawns, OnPhase3Spawned blocks
             // phase-three spawn handling, and OnPhase4Enter and OnPhase4Update manage the safe
             // zones, the pillars and the fog damage ramp.
-            hooks.Add(new Hook(method6, new Action<Action<Phase2>, Phase2>(OnPhase2Enter)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(Phase2), "OnEnter"), new Action<Action<Phase2>, Phase2>(OnPhase2Enter)));
             hooks.Add(new Hook(AccessTools.Method(typeof(Phase2), "OnExit"), new Action<Action<Phase2>, Phase2>(OnPhase2Exit)));
 
-            MethodInfo method7 = AccessTools.Method(typeof(Phase3), "OnSpawnedServer");
-            hooks.Add(new Hook(method7, new Action<Action<Phase3, GameObject>, Phase3, GameObject>(OnPhase3Spawned)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(Phase3), "OnSpawnedServer"), new Action<Action<Phase3, GameObject>, Phase3, GameObject>(OnPhase3Spawned)));
 
             // ----------- P4: Close Quarters, Throne of Glass, Planetary Prison, HELP ME!!! -----------
 
-            MethodInfo method8 = AccessTools.Method(typeof(Phase4), "OnEnter");
-            hooks.Add(new Hook(method8, new Action<Action<Phase4>, Phase4>(OnPhase4Enter)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(Phase4), "OnEnter"), new Action<Action<Phase4>, Phase4>(OnPhase4Enter)));
 
-            MethodInfo method9 = AccessTools.Method(typeof(Phase4), "FixedUpdate");
-            hooks.Add(new Hook(method9, new Action<Action<Phase4>, Phase4>(OnPhase4Update)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(Phase4), "FixedUpdate"), new Action<Action<Phase4>, Phase4>(OnPhase4Update)));
 
-            MethodInfo method10 = AccessTools.Method(typeof(BossDeath), "OnEnter");
             // On boss death the fog is destroyed and the safe zones are disabled.
-            hooks.Add(new Hook(method10, new Action<Action<BossDeath>, BossDeath>(OnBossDeathEnter)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(BossDeath), "OnEnter"), new Action<Action<BossDeath>, BossDeath>(OnBossDeathEnter)));
 
-            MethodInfo method11 = AccessTools.Method(typeof(SkySpawnState), "OnEnter");
-            hooks.Add(new Hook(method11, new Action<Action<SkySpawnState>, SkySpawnState>(OnSpawnEnter)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(SkySpawnState), "OnEnter"), new Action<Action<SkySpawnState>, SkySpawnState>(OnSpawnEnter)));
 
-            MethodInfo method12 = AccessTools.Method(typeof(WeaponSlam), "FixedUpdate");
             // WeaponSlam gets an IL patch in FixedUpdate, which fires extra blasts and waves, plus
             // a detour on FireWave that lets the hooked wave firing run only in phase three.
-            ILhooks.Add(new ILHook(method12, IL_HammerSlamUpdate));
+            ILhooks.Add(new ILHook(AccessTools.Method(typeof(WeaponSlam), "FixedUpdate"), IL_HammerSlamUpdate));
 
-            MethodInfo method13 = AccessTools.Method(typeof(WeaponSlam), "FireWave");
-            hooks.Add(new Hook(method13, new Action<Action<WeaponSlam>, WeaponSlam>(OnHammerSlamWave)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(WeaponSlam), "FireWave"), new Action<Action<WeaponSlam>, WeaponSlam>(OnHammerSlamWave)));
 
-            MethodInfo method16 = AccessTools.Method(typeof(SprintBash), "AuthorityFireAttack");
-            hooks.Add(new Hook(method16, new Action<Action<SprintBash>, SprintBash>(OnBashFire)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(SprintBash), "AuthorityFireAttack"), new Action<Action<SprintBash>, SprintBash>(OnBashFire)));
 
-            MethodInfo method17 = AccessTools.Method(typeof(BaseSlideState), "FixedUpdate");
             // OnDashUpdate replaces BaseSlideState.FixedUpdate completely.
-            hooks.Add(new Hook(method17, new Action<Action<BaseSlideState>, BaseSlideState>(OnDashUpdate)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(BaseSlideState), "FixedUpdate"), new Action<Action<BaseSlideState>, BaseSlideState>(OnDashUpdate)));
 
-            MethodInfo method18 = AccessTools.Method(typeof(FireHomingBombs), "OnEnter");
-            hooks.Add(new Hook(method18, new Action<Action<FireHomingBombs>, FireHomingBombs>(OnDashBombEnter)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(FireHomingBombs), "OnEnter"), new Action<Action<FireHomingBombs>, FireHomingBombs>(OnDashBombEnter)));
 
-            MethodInfo method19 = AccessTools.Method(typeof(FireLunarShards), "OnEnter");
-            hooks.Add(new Hook(method19, new Action<Action<FireLunarShards>, FireLunarShards>(OnFireShardsEnter)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(FireLunarShards), "OnEnter"), new Action<Action<FireLunarShards>, FireLunarShards>(OnFireShardsEnter)));
 
-            MethodInfo method20 = AccessTools.Method(typeof(ExitSkyLeap), "OnEnter");
             // ExitSkyLeap is hooked at OnEnter, FixedUpdate and both firing methods. The crawler
             // handler is empty, so that method's crawlers never fire.
-            hooks.Add(new Hook(method20, new Action<Action<ExitSkyLeap>, ExitSkyLeap>(OnSkyLeapEnter)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(ExitSkyLeap), "OnEnter"), new Action<Action<ExitSkyLeap>, ExitSkyLeap>(OnSkyLeapEnter)));
 
-            MethodInfo method21 = AccessTools.Method(typeof(ExitSkyLeap), "FixedUpdate");
-            hooks.Add(new Hook(method21, new Action<Action<ExitSkyLeap>, ExitSkyLeap>(OnSkyLeapUpdate)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(ExitSkyLeap), "FixedUpdate"), new Action<Action<ExitSkyLeap>, ExitSkyLeap>(OnSkyLeapUpdate)));
 
-            MethodInfo method22 = AccessTools.Method(typeof(ExitSkyLeap), "FireRingAuthority");
-            hooks.Add(new Hook(method22, new Action<Action<ExitSkyLeap>, ExitSkyLeap>(OnSkyLeapFire)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(ExitSkyLeap), "FireRingAuthority"), new Action<Action<ExitSkyLeap>, ExitSkyLeap>(OnSkyLeapFire)));
 
-            MethodInfo method23 = AccessTools.Method(typeof(ExitSkyLeap), "FireCrawlersAuthority");
-            hooks.Add(new Hook(method23, new Action<Action<ExitSkyLeap>, ExitSkyLeap>(OnSkyLeapCrawlers)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(ExitSkyLeap), "FireCrawlersAuthority"), new Action<Action<ExitSkyLeap>, ExitSkyLeap>(OnSkyLeapCrawlers)));
 
-            MethodInfo method24 = AccessTools.Method(typeof(EnterSkyLeap), "AttemptFireSkyLeapBombsAuthority");
             // Sky leap bombs are fired by the handler from a shuffled position table, and
             // OnBombFire replaces each bomb's ring with delayed crystal rings.
-            hooks.Add(new Hook(method24, new Action<Action<EnterSkyLeap>, EnterSkyLeap>(OnSkyLeapBomb)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(EnterSkyLeap), "AttemptFireSkyLeapBombsAuthority"), new Action<Action<EnterSkyLeap>, EnterSkyLeap>(OnSkyLeapBomb)));
 
-            MethodInfo method25 = AccessTools.Method(typeof(SkyLeapBomb), "FireRingAuthority");
-            hooks.Add(new Hook(method25, new Action<Action<SkyLeapBomb>, SkyLeapBomb>(OnBombFire)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(SkyLeapBomb), "FireRingAuthority"), new Action<Action<SkyLeapBomb>, SkyLeapBomb>(OnBombFire)));
 
-            MethodInfo method26 = AccessTools.Method(typeof(UltChannelState), "FireWave");
             // The delegate type lists FireWave's (Vector3, bool, bool) parameters so it matches
             // the method's signature.
-            hooks.Add(new Hook(method26, new Action<Action<UltChannelState, Vector3, bool, bool>, UltChannelState, Vector3, bool, bool>(OnUltFireWave)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(UltChannelState), "FireWave"), new Action<Action<UltChannelState, Vector3, bool, bool>, UltChannelState, Vector3, bool, bool>(OnUltFireWave)));
 
-            MethodInfo method27 = AccessTools.Method(typeof(UltExitState), "OnEnter");
-            hooks.Add(new Hook(method27, new Action<Action<UltExitState>, UltExitState>(OnUltExit)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(UltExitState), "OnEnter"), new Action<Action<UltExitState>, UltExitState>(OnUltExit)));
 
-            MethodInfo method28 = AccessTools.Method(typeof(SpellChannelState), "OnEnter");
-            hooks.Add(new Hook(method28, new Action<Action<SpellChannelState>, SpellChannelState>(OnSpellEnter)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(SpellChannelState), "OnEnter"), new Action<Action<SpellChannelState>, SpellChannelState>(OnSpellEnter)));
 
-            MethodInfo method29 = AccessTools.Method(typeof(StaggerEnter), "OnEnter");
             // StaggerEnter gets a short ArmorBoost after the hooked entry runs.
-            hooks.Add(new Hook(method29, new Action<Action<StaggerEnter>, StaggerEnter>(OnStaggerEnter)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(StaggerEnter), "OnEnter"), new Action<Action<StaggerEnter>, StaggerEnter>(OnStaggerEnter)));
 
             // ----------- Fist Spell changes -----------
 
-            MethodInfo method14 = AccessTools.Method(typeof(FistSlam), "OnEnter");
             // FistSlam's OnEnter and FixedUpdate are fully replaced. LunarWispAttack is reduced to
             // granting FireWaveBuff, which the next fist slam consumes for its pillar variant.
-            hooks.Add(new Hook(method14, new Action<Action<FistSlam>, FistSlam>(OnFistSlamEnter)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(FistSlam), "OnEnter"), new Action<Action<FistSlam>, FistSlam>(OnFistSlamEnter)));
 
-            MethodInfo method15 = AccessTools.Method(typeof(FistSlam), "FixedUpdate");
-            hooks.Add(new Hook(method15, new Action<Action<FistSlam>, FistSlam>(OnFistSlamUpdate)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(FistSlam), "FixedUpdate"), new Action<Action<FistSlam>, FistSlam>(OnFistSlamUpdate)));
 
-            MethodInfo method30 = AccessTools.Method(typeof(LunarWispAttack), "OnEnter");
-            hooks.Add(new Hook(method30, new Action<Action<LunarWispAttack>, LunarWispAttack>(OnFireRingSkillEnter)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(LunarWispAttack), "OnEnter"), new Action<Action<LunarWispAttack>, LunarWispAttack>(OnFireRingSkillEnter)));
 
-            MethodInfo method31 = AccessTools.Method(typeof(LunarWispAttack), "FixedUpdate");
-            hooks.Add(new Hook(method31, new Action<Action<LunarWispAttack>, LunarWispAttack>(OnFireRingSkillUpdate)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(LunarWispAttack), "FixedUpdate"), new Action<Action<LunarWispAttack>, LunarWispAttack>(OnFireRingSkillUpdate)));
 
-            MethodInfo method32 = AccessTools.Method(typeof(LunarExploderMortarStorm), "OnEnter");
             // The mortar storm becomes three ground-snapped ult-pattern bursts around the target.
             // GiftItem stops giving items and launches gravity orbs instead.
-            hooks.Add(new Hook(method32, new Action<Action<LunarExploderMortarStorm>, LunarExploderMortarStorm>(OnMortarEnter)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(LunarExploderMortarStorm), "OnEnter"), new Action<Action<LunarExploderMortarStorm>, LunarExploderMortarStorm>(OnMortarEnter)));
 
-            MethodInfo method33 = AccessTools.Method(typeof(LunarExploderMortarStorm), "FixedUpdate");
-            hooks.Add(new Hook(method33, new Action<Action<LunarExploderMortarStorm>, LunarExploderMortarStorm>(OnMortarUpdate)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(LunarExploderMortarStorm), "FixedUpdate"), new Action<Action<LunarExploderMortarStorm>, LunarExploderMortarStorm>(OnMortarUpdate)));
 
-            MethodInfo method34 = AccessTools.Method(typeof(GiftItem), "SendItemServer");
-            hooks.Add(new Hook(method34, new Action<Action<GiftItem>, GiftItem>(OnGiftItem)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(GiftItem), "SendItemServer"), new Action<Action<GiftItem>, GiftItem>(OnGiftItem)));
 
             // ----------- Golem Lasers -----------
 
-            MethodInfo method35 = AccessTools.Method(typeof(EntityStates.BrotherMonster.Weapon.LunarGolem.Destroy), "OnEnter");
             // Golem laser hooks: the charge state draws four aim lines kept in GolemLaserManager,
             // and the barrage fires one blast per line at that line's stored end point.
-            hooks.Add(new Hook(method35, new Action<Action<EntityStates.BrotherMonster.Weapon.LunarGolem.Destroy>, EntityStates.BrotherMonster.Weapon.LunarGolem.Destroy>(OnGolemDestroyEnter)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(EntityStates.BrotherMonster.Weapon.LunarGolem.Destroy), "OnEnter"), new Action<Action<EntityStates.BrotherMonster.Weapon.LunarGolem.Destroy>, EntityStates.BrotherMonster.Weapon.LunarGolem.Destroy>(OnGolemDestroyEnter)));
 
-            MethodInfo method36 = AccessTools.Method(typeof(EntityStates.BrotherMonster.Weapon.LunarGolem.Destroy), "FixedUpdate");
-            hooks.Add(new Hook(method36, new Action<Action<EntityStates.BrotherMonster.Weapon.LunarGolem.Destroy>, EntityStates.BrotherMonster.Weapon.LunarGolem.Destroy>(OnGolemDestroyUpdate)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(EntityStates.BrotherMonster.Weapon.LunarGolem.Destroy), "FixedUpdate"), new Action<Action<EntityStates.BrotherMonster.Weapon.LunarGolem.Destroy>, EntityStates.BrotherMonster.Weapon.LunarGolem.Destroy>(OnGolemDestroyUpdate)));
 
-            MethodInfo method37 = AccessTools.Method(typeof(ChargeBarrage), "OnEnter");
-            hooks.Add(new Hook(method37, new Action<Action<ChargeBarrage>, ChargeBarrage>(OnGolemChargeEnter)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(ChargeBarrage), "OnEnter"), new Action<Action<ChargeBarrage>, ChargeBarrage>(OnGolemChargeEnter)));
 
-            MethodInfo method38 = AccessTools.Method(typeof(ChargeBarrage), "UpdateTarget");
-            hooks.Add(new Hook(method38, new Action<Action<ChargeBarrage>, ChargeBarrage>(OnGolemChargeTarget)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(ChargeBarrage), "UpdateTarget"), new Action<Action<ChargeBarrage>, ChargeBarrage>(OnGolemChargeTarget)));
 
-            MethodInfo method39 = AccessTools.Method(typeof(FireBarrage), "OnEnter");
-            hooks.Add(new Hook(method39, new Action<Action<FireBarrage>, FireBarrage>(OnGolemBarrageEnter)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(FireBarrage), "OnEnter"), new Action<Action<FireBarrage>, FireBarrage>(OnGolemBarrageEnter)));
 
-            MethodInfo method40 = AccessTools.Method(typeof(FireBarrage), "FixedUpdate");
-            hooks.Add(new Hook(method40, new Action<Action<FireBarrage>, FireBarrage>(OnGolemBarrageUpdate)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(FireBarrage), "FixedUpdate"), new Action<Action<FireBarrage>, FireBarrage>(OnGolemBarrageUpdate)));
 
-            MethodInfo method41 = AccessTools.Method(typeof(FireBarrage), "Fire");
-            hooks.Add(new Hook(method41, new Action<Action<FireBarrage>, FireBarrage>(OnGolemBarrageFire)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(FireBarrage), "Fire"), new Action<Action<FireBarrage>, FireBarrage>(OnGolemBarrageFire)));
 
-            MethodInfo method42 = AccessTools.Method(typeof(FireBarrage), "FireSingle");
-            hooks.Add(new Hook(method42, new Action<Action<FireBarrage, string, Vector3, bool>, FireBarrage, string, Vector3, bool>(OnGolemBarrageFireSingle)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(FireBarrage), "FireSingle"), new Action<Action<FireBarrage, string, Vector3, bool>, FireBarrage, string, Vector3, bool>(OnGolemBarrageFireSingle)));
 
             // ----------- Fog and Gravity Visuals -----------
 
-            MethodInfo method43 = AccessTools.Method(typeof(CharacterBody), "UpdateAllTemporaryVisualEffects");
             // Visual hooks let the new debuffs reuse existing temporary effects and the screen
             // damage slot. Fall damage is skipped while a gravity debuff is active.
-            ILhooks.Add(new ILHook(method43, IL_UpdateVisualEffect));
+            ILhooks.Add(new ILHook(AccessTools.Method(typeof(CharacterBody), "UpdateAllTemporaryVisualEffects"), IL_UpdateVisualEffect));
 
-            MethodInfo method44 = AccessTools.Method(typeof(CharacterBody), "HandleDisableAllSkillsDebuff");
-            hooks.Add(new Hook(method44, new Action<Action<CharacterBody>, CharacterBody>(OnHandleScreen)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(CharacterBody), "HandleDisableAllSkillsDebuff"), new Action<Action<CharacterBody>, CharacterBody>(OnHandleScreen)));
 
-            MethodInfo method45 = AccessTools.Method(typeof(GlobalEventManager), "IsImmuneToFallDamage");
-            hooks.Add(new Hook(method45, new Func<Func<GlobalEventManager, CharacterBody, bool>, GlobalEventManager, CharacterBody, bool>(OnCheckFallDamage)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(GlobalEventManager), "IsImmuneToFallDamage"), new Func<Func<GlobalEventManager, CharacterBody, bool>, GlobalEventManager, CharacterBody, bool>(OnCheckFallDamage)));
 
-            MethodInfo method46 = AccessTools.Method(typeof(BrotherSuperArmorController), "OnDamageDealtServer");
             // Three methods are replaced. The super armor damage handler and the meteor storm get
             // empty handlers, and the gravity zone becomes gravity orbs sent to airborne players.
-            hooks.Add(new Hook(method46, new Action<Action<BrotherSuperArmorController, DamageReport>, BrotherSuperArmorController, DamageReport>(RemoveArmor)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(BrotherSuperArmorController), "OnDamageDealtServer"), new Action<Action<BrotherSuperArmorController, DamageReport>, BrotherSuperArmorController, DamageReport>(RemoveArmor)));
 
-            MethodInfo method47 = AccessTools.Method(typeof(EnterSkyLeap), "AttemptFireGravZoneAuthority");
-            hooks.Add(new Hook(method47, new Action<Action<EnterSkyLeap>, EnterSkyLeap>(RemoveGravZone)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(EnterSkyLeap), "AttemptFireGravZoneAuthority"), new Action<Action<EnterSkyLeap>, EnterSkyLeap>(RemoveGravZone)));
 
-            MethodInfo method48 = AccessTools.Method(typeof(ExitSkyLeap), "AttemptFireMeteorStormServer");
-            hooks.Add(new Hook(method48, new Action<Action<ExitSkyLeap>, ExitSkyLeap>(RemoveMeteors)));
+            hooks.Add(new Hook(AccessTools.Method(typeof(ExitSkyLeap), "AttemptFireMeteorStormServer"), new Action<Action<ExitSkyLeap>, ExitSkyLeap>(RemoveMeteors)));
 
             // Prefab and AI edits come last. The static asset fields they touch were loaded when
             // Main was first used, so they are ready by now.
