@@ -10,7 +10,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using System.Reflection;
 using BepInEx.Configuration;
 using BepInEx.Logging;
 using EntityStates;
@@ -83,20 +82,16 @@ namespace PrimordialMithrix.Changes
 		{
 			RoR2Application.onLoad += OnLoadKarma;
 
-			MethodInfo AddRule = AccessTools.Method(typeof(RuleCatalog), nameof(RuleCatalog.AddRule));
 			// Each Hook passes the original method in as the first delegate argument. Every
 			// handler below calls it, so the game's own behaviour still runs after the karma
 			// check.
-			Main.hooks.Add(new Hook(AddRule, new Action<Action<RuleDef>, RuleDef>(OnAddRule)));
+			Main.hooks.Add(new Hook(AccessTools.Method(typeof(RuleCatalog), nameof(RuleCatalog.AddRule)), new Action<Action<RuleDef>, RuleDef>(OnAddRule)));
 
-			MethodInfo onHitGround = AccessTools.Method(typeof(GlobalEventManager), nameof(GlobalEventManager.OnCharacterHitGroundServer));
-			Main.hooks.Add(new Hook(onHitGround, new Action<Action<GlobalEventManager, CharacterBody, CharacterMotor.HitGroundInfo>, GlobalEventManager, CharacterBody, CharacterMotor.HitGroundInfo>(OnHitGround)));
+			Main.hooks.Add(new Hook(AccessTools.Method(typeof(GlobalEventManager), nameof(GlobalEventManager.OnCharacterHitGroundServer)), new Action<Action<GlobalEventManager, CharacterBody, CharacterMotor.HitGroundInfo>, GlobalEventManager, CharacterBody, CharacterMotor.HitGroundInfo>(OnHitGround)));
 
-			MethodInfo transform = AccessTools.Method(typeof(CharacterMaster), nameof(CharacterMaster.TransformBody), new Type[] { typeof(string), typeof(bool) });
-			Main.hooks.Add(new Hook(transform, new Action<Action<CharacterMaster, string, bool>, CharacterMaster, string, bool>(OnHereticTransform)));
+			Main.hooks.Add(new Hook(AccessTools.Method(typeof(CharacterMaster), nameof(CharacterMaster.TransformBody), new Type[] { typeof(string), typeof(bool) }), new Action<Action<CharacterMaster, string, bool>, CharacterMaster, string, bool>(OnHereticTransform)));
 
-			MethodInfo kick = AccessTools.Method(typeof(KickFromShop), nameof(KickFromShop.OnExit));
-			Main.hooks.Add(new Hook(kick, new Action<Action<KickFromShop>, KickFromShop>(OnKickFromShop)));
+			Main.hooks.Add(new Hook(AccessTools.Method(typeof(KickFromShop), nameof(KickFromShop.OnExit)), new Action<Action<KickFromShop>, KickFromShop>(OnKickFromShop)));
 
 			GenericPickupController.onPickupConsumed += CheckForBeads;
 
@@ -109,8 +104,7 @@ namespace PrimordialMithrix.Changes
 			Inventory.onInventoryChangedGlobal += OnInventoryChanged;
 
 			// KarmaManager's Start is looked up by its name string rather than through nameof.
-			MethodInfo awake = AccessTools.Method(typeof(KarmaManager), "Start");
-			Main.hooks.Add(new Hook(awake, new Action<Action<KarmaManager>, KarmaManager>(OnKarmaStart)));
+			Main.hooks.Add(new Hook(AccessTools.Method(typeof(KarmaManager), "Start"), new Action<Action<KarmaManager>, KarmaManager>(OnKarmaStart)));
 
 			foreach (Type type in baseKarmaTriggers)
 			{

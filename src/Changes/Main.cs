@@ -27,7 +27,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.Networking;
@@ -501,7 +500,7 @@ namespace PrimordialMithrix.Changes
             // OnLoad edits SkillDefs after the game has finished loading, so the values are in
             // place before any encounter starts.
             RoR2Application.onLoad += OnLoad;
-            // ----------- P1: Step 1 -----------
+            // ----------- P1: Spawn -----------
 
             // From here on, each Hook wraps a game method. Its handler receives orig and decides
             // whether, when and how to call it; a handler that never calls orig replaces the
