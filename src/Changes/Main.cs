@@ -87,27 +87,27 @@ namespace PrimordialMithrix.Changes
                 int amount = 0;
                 for (int i = 0; i < 4; i++)
                 {
-                    int num = constructIndexes[i];
-                    if (constructs[num] == null)
+                    int slot = constructIndexes[i];
+                    if (constructs[slot] == null)
                     {
                         amount++;
                         // Direct placement spawns exactly at the slot's corner with no node
                         // search. teamIndexOverride puts the construct on the monster team
                         // whatever the card's default.
-                        GameObject gameObject = exploderSpawnCard.DoSpawn(exploderPositions[num], Quaternion.identity, new DirectorSpawnRequest(Main.exploderSpawnCard, new DirectorPlacementRule
+                        GameObject spawnedObject = exploderSpawnCard.DoSpawn(exploderPositions[slot], Quaternion.identity, new DirectorSpawnRequest(Main.exploderSpawnCard, new DirectorPlacementRule
                         {
                             placementMode = DirectorPlacementRule.PlacementMode.Direct
                         }, Run.instance.runRNG)
                         {
                             teamIndexOverride = TeamIndex.Monster
                         }).spawnedInstance;
-                        NetworkServer.Spawn(gameObject);
+                        NetworkServer.Spawn(spawnedObject);
                         // The master is read back into the slot. If the component is missing, the
                         // slot stays null and the next call can fill it again.
-                        constructs[num] = gameObject.gameObject.GetComponent<CharacterMaster>();
-                        if (constructs[num])
+                        constructs[slot] = spawnedObject.GetComponent<CharacterMaster>();
+                        if (constructs[slot])
                         {
-                            Inventory inventory = constructs[num].inventory;
+                            Inventory inventory = constructs[slot].inventory;
                             if (inventory)
                             {
                                 // Items are given only when both master and inventory exist; a
@@ -191,7 +191,7 @@ namespace PrimordialMithrix.Changes
         private static SkillDef bashSkill = Addressables.LoadAssetAsync<SkillDef>(GameAssetPathsBetter.RoR2_Base_Brother.SprintBash_asset).WaitForCompletion();
         private static SkillDef giftSkill = Addressables.LoadAssetAsync<SkillDef>(GameAssetPathsBetter.RoR2_Base_Brother.ItemGift_asset).WaitForCompletion();
         private static SkillDef fistSkill = Addressables.LoadAssetAsync<SkillDef>(GameAssetPathsBetter.RoR2_Base_Brother.FistSlam_asset).WaitForCompletion();
-        private static SkillDef spikeSkill2 = Addressables.LoadAssetAsync<SkillDef>(GameAssetPathsBetter.RoR2_Base_Brother.FireLunarShardsHurt_asset).WaitForCompletion();
+        private static SkillDef hurtShardSkill = Addressables.LoadAssetAsync<SkillDef>(GameAssetPathsBetter.RoR2_Base_Brother.FireLunarShardsHurt_asset).WaitForCompletion();
         private static SkillDef mortarSkill = Addressables.LoadAssetAsync<SkillDef>(GameAssetPathsBetter.RoR2_Base_Brother_Karma.LunarExploderMortarStorm_asset).WaitForCompletion();
         private static SkillDef wispSkill = Addressables.LoadAssetAsync<SkillDef>(GameAssetPathsBetter.RoR2_Base_Brother_Karma.LunarWispAttack_asset).WaitForCompletion();
         private static SkillDef laserSkill = Addressables.LoadAssetAsync<SkillDef>(GameAssetPathsBetter.RoR2_Base_LunarGolem.LunarGolemBarrage_asset).WaitForCompletion();
@@ -386,8 +386,8 @@ namespace PrimordialMithrix.Changes
 
             }
 
-            var drivers2 = mithrixHurtMaster.GetComponents<AISkillDriver>();
-            foreach (var driver in drivers2)
+            var hurtDrivers = mithrixHurtMaster.GetComponents<AISkillDriver>();
+            foreach (var driver in hurtDrivers)
             {
                 var name = driver.customName;
                 Log.Debug("MithrixHurt " + name);
@@ -412,8 +412,8 @@ namespace PrimordialMithrix.Changes
             }
 
             // Throne master drivers are only listed in the log; none of them is changed.
-            var drivers3 = mithrixThroneMaster.GetComponents<AISkillDriver>();
-            foreach (var driver in drivers3)
+            var throneDrivers = mithrixThroneMaster.GetComponents<AISkillDriver>();
+            foreach (var driver in throneDrivers)
             {
                 var name = driver.customName;
                 Log.Debug("MithrixThrone " + name);
@@ -651,9 +651,9 @@ namespace PrimordialMithrix.Changes
             fistSkill.baseMaxStock = 3;
             fistSkill.rechargeStock = 3;
             fistSkill.fullRestockOnAssign = true;
-            spikeSkill2.baseRechargeInterval = 8f;
-            spikeSkill2.baseMaxStock = 5;
-            spikeSkill2.rechargeStock = 5;
+            hurtShardSkill.baseRechargeInterval = 8f;
+            hurtShardSkill.baseMaxStock = 5;
+            hurtShardSkill.rechargeStock = 5;
 
             // ----------- P3 Upgrades -----------
 
@@ -681,12 +681,12 @@ namespace PrimordialMithrix.Changes
             float ogDt = dt;
             if (self && self.characterBody && self.characterBody.inventory && self.characterBody.name.Contains("LunarGolem"))
             {
-                int num = self.characterBody.inventory.GetItemCountEffective(RoR2Content.Items.BoostAttackSpeed);
-                if (num > 0 && self.characterBody.inventory.GetItemCountEffective(RoR2Content.Items.AdaptiveArmor) > 0)
+                int attackSpeedBoosts = self.characterBody.inventory.GetItemCountEffective(RoR2Content.Items.BoostAttackSpeed);
+                if (attackSpeedBoosts > 0 && self.characterBody.inventory.GetItemCountEffective(RoR2Content.Items.AdaptiveArmor) > 0)
                 {
                     // Each BoostAttackSpeed stack adds 10%. The 5 stacks given in phase two make
                     // dt 1.5 times larger, so an 8 s cooldown finishes in about 5.3 s.
-                    dt *= 1f + (float)num * 0.1f;
+                    dt *= 1f + (float)attackSpeedBoosts * 0.1f;
                 }
             }
             orig(self, dt, continuous);
@@ -897,10 +897,10 @@ namespace PrimordialMithrix.Changes
         {
             if (NetworkServer.active && self.gameObject)
             {
-                CharacterBody elbody = self.gameObject.GetComponent<CharacterBody>();
-                if (elbody != null)
+                CharacterBody body = self.gameObject.GetComponent<CharacterBody>();
+                if (body != null)
                 {
-                    if (BrotherKarmaUtils.IsBrother(elbody))
+                    if (BrotherKarmaUtils.IsBrother(body))
                     {
                         return;
                     }
@@ -1177,12 +1177,12 @@ namespace PrimordialMithrix.Changes
                             gravityManager.body = body;
                             gravityManager.attackerBody = self.characterBody;
 
-                            GravityOrb bullseyeSearch = new GravityOrb();
-                            bullseyeSearch.origin = footPosition;
-                            bullseyeSearch.target = body.mainHurtBox;
-                            bullseyeSearch.targetBody = body;
-                            bullseyeSearch.attackerBody = self.characterBody;
-                            OrbManager.instance.AddOrb(bullseyeSearch);
+                            GravityOrb gravityOrb = new GravityOrb();
+                            gravityOrb.origin = footPosition;
+                            gravityOrb.target = body.mainHurtBox;
+                            gravityOrb.targetBody = body;
+                            gravityOrb.attackerBody = self.characterBody;
+                            OrbManager.instance.AddOrb(gravityOrb);
                         }
                     }
                 }
@@ -1202,8 +1202,8 @@ namespace PrimordialMithrix.Changes
                     {
                         // The offsets are arc × (i − count/2). For 5 pillars that gives −45°,
                         // −27°, −9°, 9° and 27°; for 3 it gives −27°, −9° and 9°.
-                        Vector3 a = Quaternion.AngleAxis(arc * (i - count / 2f), Vector3.up) * vector;
-                        ProjectileManager.instance.FireProjectileWithoutDamageType(Modules.Projectiles.flamePillarMovingPrefab, endPos + a * 10f, Util.QuaternionSafeLookRotation(a), self.gameObject, self.characterBody.damage * 5f, 0f, Util.CheckRoll(self.characterBody.crit, self.characterBody.master), default(DamageColorIndex), null, 30f);
+                        Vector3 direction = Quaternion.AngleAxis(arc * (i - count / 2f), Vector3.up) * vector;
+                        ProjectileManager.instance.FireProjectileWithoutDamageType(Modules.Projectiles.flamePillarMovingPrefab, endPos + direction * 10f, Util.QuaternionSafeLookRotation(direction), self.gameObject, self.characterBody.damage * 5f, 0f, Util.CheckRoll(self.characterBody.crit, self.characterBody.master), default(DamageColorIndex), null, 30f);
                     }
                 }
             }
@@ -1233,8 +1233,8 @@ namespace PrimordialMithrix.Changes
                     // Speed is the curve's value at normalised time, times 15 per second. Without
                     // an input bank or character direction, the move vector stays zero and the
                     // slide simply times out.
-                    float num = BaseSlideState.speedCoefficientCurve.Evaluate(self.fixedAge / BaseSlideState.duration);
-                    self.characterMotor.rootMotion += self.slideRotation * (num * 15f * moveForward * self.GetDeltaTime());
+                    float speed = BaseSlideState.speedCoefficientCurve.Evaluate(self.fixedAge / BaseSlideState.duration);
+                    self.characterMotor.rootMotion += self.slideRotation * (speed * 15f * moveForward * self.GetDeltaTime());
                 }
                 if (self.fixedAge >= BaseSlideState.duration)
                 {
@@ -1275,8 +1275,8 @@ namespace PrimordialMithrix.Changes
                         aimRay.origin = modelChild.position;
                     }
 
-                    float num = 0f;
-                    float num2 = 0f;
+                    float bonusYaw = 0f;
+                    float bonusPitch = 0f;
                     // Three spikes in a fixed spread, with zero random spread. One is offset 25°
                     // on the first axis; the other two are offset −5° on that axis and ±20° on the
                     // other.
@@ -1285,32 +1285,32 @@ namespace PrimordialMithrix.Changes
                         switch (i)
                         {
                             case 1:
-                                num = -5f;
-                                num2 = 20f;
+                                bonusYaw = -5f;
+                                bonusPitch = 20f;
                                 break;
                             case 2:
-                                num = 25f;
-                                num2 = 0f;
+                                bonusYaw = 25f;
+                                bonusPitch = 0f;
                                 break;
                             case 3:
-                                num = -5f;
-                                num2 = -20f;
+                                bonusYaw = -5f;
+                                bonusPitch = -20f;
                                 break;
                         }
 
-                        Vector3 forward = Util.ApplySpread(aimRay.direction, 0f, 0f, 1f, 1f, num, num2);
+                        Vector3 forward = Util.ApplySpread(aimRay.direction, 0f, 0f, 1f, 1f, bonusYaw, bonusPitch);
                         // Damage, crit and owner come from the body responsible for damage rather
                         // than directly from the caster.
-                        CharacterBody component = BrotherKarmaUtils.GetBodyResponsibleForDamage(self.characterBody);
-                        GameObject owner = component.gameObject;
+                        CharacterBody responsibleBody = BrotherKarmaUtils.GetBodyResponsibleForDamage(self.characterBody);
+                        GameObject owner = responsibleBody.gameObject;
                         // Each spike deals 0.25 × damage at speed 80. Target is null, so any
                         // homing is left to the prefab's steering component.
-                        FireProjectileInfo ogShard = new FireProjectileInfo
+                        FireProjectileInfo shardInfo = new FireProjectileInfo
                         {
                             position = aimRay.origin,
                             rotation = Quaternion.LookRotation(forward),
-                            crit = component.RollCrit(),
-                            damage = component.damage * 0.25f,
+                            crit = responsibleBody.RollCrit(),
+                            damage = responsibleBody.damage * 0.25f,
                             damageColorIndex = DamageColorIndex.Default,
                             owner = owner,
                             procChainMask = default(ProcChainMask),
@@ -1321,7 +1321,7 @@ namespace PrimordialMithrix.Changes
                             target = null,
                             projectilePrefab = Modules.Projectiles.hurtSpikePrefab
                         };
-                        ProjectileManager.instance.FireProjectile(ogShard);
+                        ProjectileManager.instance.FireProjectile(shardInfo);
                     }
                 }
 
@@ -1367,8 +1367,8 @@ namespace PrimordialMithrix.Changes
                     Vector3 direction = Quaternion.AngleAxis(angle * j, Vector3.up) * vector2;
                     if (self.isAuthority)
                     {
-                        CharacterBody component = BrotherKarmaUtils.GetBodyResponsibleForDamage(self.characterBody);
-                        ProjectileManager.instance.FireProjectileWithoutDamageType(ExitSkyLeap.waveProjectilePrefab, position, Util.QuaternionSafeLookRotation(direction), component.gameObject, component.damage * ExitSkyLeap.waveProjectileDamageCoefficient, ExitSkyLeap.waveProjectileForce, Util.CheckRoll(component.crit, component.master), DamageColorIndex.Default, null, -1f);
+                        CharacterBody responsibleBody = BrotherKarmaUtils.GetBodyResponsibleForDamage(self.characterBody);
+                        ProjectileManager.instance.FireProjectileWithoutDamageType(ExitSkyLeap.waveProjectilePrefab, position, Util.QuaternionSafeLookRotation(direction), responsibleBody.gameObject, responsibleBody.damage * ExitSkyLeap.waveProjectileDamageCoefficient, ExitSkyLeap.waveProjectileForce, Util.CheckRoll(responsibleBody.crit, responsibleBody.master), DamageColorIndex.Default, null, -1f);
                     }
                 }
 
@@ -1389,9 +1389,9 @@ namespace PrimordialMithrix.Changes
                     Vector3 direction = Quaternion.AngleAxis(crawlersOffset * i + randomOffset, Vector3.up) * vector2;
                     if (self.isAuthority)
                     {
-                        CharacterBody component = BrotherKarmaUtils.GetBodyResponsibleForDamage(self.characterBody);
-                        ProjectileManager.instance.FireProjectileWithoutDamageType(Modules.Projectiles.shockwaveCrawlerLeft, position, Util.QuaternionSafeLookRotation(direction), component.gameObject, component.damage * ExitSkyLeap.waveProjectileDamageCoefficient, 0F, Util.CheckRoll(component.crit, component.master), DamageColorIndex.Default, null, 0f);
-                        ProjectileManager.instance.FireProjectileWithoutDamageType(Modules.Projectiles.shockwaveCrawlerRight, position, Util.QuaternionSafeLookRotation(direction), component.gameObject, component.damage * ExitSkyLeap.waveProjectileDamageCoefficient, 0F, Util.CheckRoll(component.crit, component.master), DamageColorIndex.Default, null, 0f);
+                        CharacterBody responsibleBody = BrotherKarmaUtils.GetBodyResponsibleForDamage(self.characterBody);
+                        ProjectileManager.instance.FireProjectileWithoutDamageType(Modules.Projectiles.shockwaveCrawlerLeft, position, Util.QuaternionSafeLookRotation(direction), responsibleBody.gameObject, responsibleBody.damage * ExitSkyLeap.waveProjectileDamageCoefficient, 0F, Util.CheckRoll(responsibleBody.crit, responsibleBody.master), DamageColorIndex.Default, null, 0f);
+                        ProjectileManager.instance.FireProjectileWithoutDamageType(Modules.Projectiles.shockwaveCrawlerRight, position, Util.QuaternionSafeLookRotation(direction), responsibleBody.gameObject, responsibleBody.damage * ExitSkyLeap.waveProjectileDamageCoefficient, 0F, Util.CheckRoll(responsibleBody.crit, responsibleBody.master), DamageColorIndex.Default, null, 0f);
                     }
                 }
             }
@@ -1420,8 +1420,8 @@ namespace PrimordialMithrix.Changes
             // already out gives 1.
             if (masterObject && masterObject.GetDeployableCount(DeployableSlot.BrotherSpire) < masterObject.GetDeployableSameSlotLimit(DeployableSlot.BrotherSpire))
             {
-                int num = masterObject.GetDeployableSameSlotLimit(DeployableSlot.BrotherSpire) - masterObject.GetDeployableCount(DeployableSlot.BrotherSpire);
-                self.spiresToSpawn = Math.Min(num, 2);
+                int freeSlots = masterObject.GetDeployableSameSlotLimit(DeployableSlot.BrotherSpire) - masterObject.GetDeployableCount(DeployableSlot.BrotherSpire);
+                self.spiresToSpawn = Math.Min(freeSlots, 2);
             }
 
             Util.PlaySound(ExitSkyLeap.soundString, self.gameObject);
@@ -1516,9 +1516,9 @@ namespace PrimordialMithrix.Changes
                         Vector3 direction = Quaternion.AngleAxis(crawlersOffset * i + randomOffset, Vector3.up) * vector;
                         if (self.isAuthority)
                         {
-                            CharacterBody component = BrotherKarmaUtils.GetBodyResponsibleForDamage(self.characterBody);
-                            ProjectileManager.instance.FireProjectileWithoutDamageType(Modules.Projectiles.shockwaveCrawlerLeft, position, Util.QuaternionSafeLookRotation(direction), component.gameObject, component.damage * ExitSkyLeap.waveProjectileDamageCoefficient, 0F, Util.CheckRoll(component.crit, component.master), DamageColorIndex.Default, null, 0f);
-                            ProjectileManager.instance.FireProjectileWithoutDamageType(Modules.Projectiles.shockwaveCrawlerRight, position, Util.QuaternionSafeLookRotation(direction), component.gameObject, component.damage * ExitSkyLeap.waveProjectileDamageCoefficient, 0F, Util.CheckRoll(component.crit, component.master), DamageColorIndex.Default, null, 0f);
+                            CharacterBody responsibleBody = BrotherKarmaUtils.GetBodyResponsibleForDamage(self.characterBody);
+                            ProjectileManager.instance.FireProjectileWithoutDamageType(Modules.Projectiles.shockwaveCrawlerLeft, position, Util.QuaternionSafeLookRotation(direction), responsibleBody.gameObject, responsibleBody.damage * ExitSkyLeap.waveProjectileDamageCoefficient, 0F, Util.CheckRoll(responsibleBody.crit, responsibleBody.master), DamageColorIndex.Default, null, 0f);
+                            ProjectileManager.instance.FireProjectileWithoutDamageType(Modules.Projectiles.shockwaveCrawlerRight, position, Util.QuaternionSafeLookRotation(direction), responsibleBody.gameObject, responsibleBody.damage * ExitSkyLeap.waveProjectileDamageCoefficient, 0F, Util.CheckRoll(responsibleBody.crit, responsibleBody.master), DamageColorIndex.Default, null, 0f);
                         }
                     }
                 }
@@ -1549,16 +1549,15 @@ namespace PrimordialMithrix.Changes
             fireProjectileInfo.owner = self.characterBody.gameObject;
             fireProjectileInfo.rotation = Quaternion.identity;
             fireProjectileInfo.useFuseOverride = true;
-            FireProjectileInfo fireProjectileInfo2 = fireProjectileInfo;
             // The centre comes from the boss model's child locator, or from SceneInfo's locator
-            // when one exists. If neither finds it, transform is null and no bomb fires.
-            Transform transform = self.GetModelChildLocator().FindChild("CenterOfArena");
+            // when one exists. If neither finds it, arenaCenter is null and no bomb fires.
+            Transform arenaCenter = self.GetModelChildLocator().FindChild("CenterOfArena");
             if (SceneInfo.instance)
             {
-                ChildLocator componentInChildren = SceneInfo.instance.GetComponent<ChildLocator>();
-                if (componentInChildren)
+                ChildLocator sceneChildLocator = SceneInfo.instance.GetComponent<ChildLocator>();
+                if (sceneChildLocator)
                 {
-                    transform = componentInChildren.FindChild("CenterOfArena");
+                    arenaCenter = sceneChildLocator.FindChild("CenterOfArena");
                 }
             }
 
@@ -1567,15 +1566,15 @@ namespace PrimordialMithrix.Changes
             Util.ShuffleArray(bombPositions);
             for (int i = 0; i < 8; i++)
             {
-                if (transform)
+                if (arenaCenter)
                 {
-                    FireProjectileInfo fireProjectileInfo3 = fireProjectileInfo2;
-                    fireProjectileInfo3.position = transform.position + bombPositions[i] + EnterSkyLeap.skyLeapBombHeightOffset * Vector3.up;
+                    FireProjectileInfo bombInfo = fireProjectileInfo;
+                    bombInfo.position = arenaCenter.position + bombPositions[i] + EnterSkyLeap.skyLeapBombHeightOffset * Vector3.up;
                     // The fuse is the enter and hold durations plus 0.15 s per bomb minus 0.2 s.
                     // Bomb 0 adds −0.2 s and bomb 7 adds 0.85 s, so the bombs go off one after
                     // another.
-                    fireProjectileInfo3.fuseOverride = self.duration + HoldSkyLeap.duration + 1f * (i * 0.15f) - 0.2f;
-                    ProjectileManager.instance.FireProjectile(fireProjectileInfo3);
+                    bombInfo.fuseOverride = self.duration + HoldSkyLeap.duration + 1f * (i * 0.15f) - 0.2f;
+                    ProjectileManager.instance.FireProjectile(bombInfo);
                 }
             }
         }
@@ -1833,11 +1832,11 @@ namespace PrimordialMithrix.Changes
             {
                 for (int i = 0; i < obstacleParent.transform.childCount; i++)
                 {
-                    PillarManager man = obstacleParent.transform.GetChild(i).gameObject.AddComponent<PillarManager>();
+                    PillarManager pillarManager = obstacleParent.transform.GetChild(i).gameObject.AddComponent<PillarManager>();
                     // Pillar i starts 0.2 × i s after entry, so with 10 pillars the last one
                     // starts 1.8 s in.
-                    man.delay = i * 0.2f;
-                    man.active = true;
+                    pillarManager.delay = i * 0.2f;
+                    pillarManager.active = true;
                 }
             }
         }
@@ -2023,12 +2022,12 @@ namespace PrimordialMithrix.Changes
             ChildLocator childLocator = self.GetComponent<ChildLocator>();
             ScriptedCombatEncounter combatEncounter = childLocator.FindChild(self.phaseControllerChildString).gameObject.GetComponent<ScriptedCombatEncounter>();
             // Each spawn needs a Transform, so an instance of the empty prefab is placed at every
-            // fixed point. The local exploderPos holds the golem's anchor.
-            GameObject exploderPos = UnityEngine.Object.Instantiate<GameObject>(spawnPosPrefab, new Vector3(-88.5f, 491.9f, 0.8f), Quaternion.identity);
-            ScriptedCombatEncounter.SpawnInfo exploderSpawn = new ScriptedCombatEncounter.SpawnInfo
+            // fixed point.
+            GameObject golemPos = UnityEngine.Object.Instantiate<GameObject>(spawnPosPrefab, new Vector3(-88.5f, 491.9f, 0.8f), Quaternion.identity);
+            ScriptedCombatEncounter.SpawnInfo golemSpawn = new ScriptedCombatEncounter.SpawnInfo
             {
                 spawnCard = golemSpawnCard,
-                explicitSpawnPosition = exploderPos.transform
+                explicitSpawnPosition = golemPos.transform
             };
             GameObject wisp1Pos = UnityEngine.Object.Instantiate<GameObject>(spawnPosPrefab, new Vector3(-128.3f, 527f, -31.8f), Quaternion.identity);
             ScriptedCombatEncounter.SpawnInfo wispSpawn = new ScriptedCombatEncounter.SpawnInfo
@@ -2045,7 +2044,7 @@ namespace PrimordialMithrix.Changes
             ScriptedCombatEncounter.SpawnInfo[]
             spawns = new ScriptedCombatEncounter.SpawnInfo[]
             {
-                exploderSpawn,
+                golemSpawn,
                 wispSpawn,
                 wispSpawn2
             };
@@ -2161,10 +2160,10 @@ namespace PrimordialMithrix.Changes
             Modules.Utils.OrigOnEnter(self);
             // The buff is checked here for duration and effects, and again on every tick in
             // OnFistSlamUpdate to choose the attack.
-            bool flag = self.characterBody.HasBuff(Modules.Buffs.FireWaveBuff);
+            bool hasFireWaveBuff = self.characterBody.HasBuff(Modules.Buffs.FireWaveBuff);
             self.modelAnimator = self.GetModelAnimator();
             self.modelTransform = self.GetModelTransform();
-            self.duration = flag ? 6 : 2;
+            self.duration = hasFireWaveBuff ? 6 : 2;
 
             Util.PlaySound(FistSlam.attackSoundString, self.gameObject);
             self.PlayCrossfade("FullBody Override", "FistSlam", "FistSlam.playbackRate", self.duration, 0.1f);
@@ -2181,7 +2180,7 @@ namespace PrimordialMithrix.Changes
                 }
             }
 
-            if (flag && NetworkServer.active)
+            if (hasFireWaveBuff && NetworkServer.active)
             {
                 EffectData effectData = new EffectData
                 {
@@ -2213,7 +2212,7 @@ namespace PrimordialMithrix.Changes
         /// </summary>
         public void OnFistSlamUpdate(Action<FistSlam> orig, FistSlam self)
         {
-            bool flag = self.characterBody.HasBuff(Modules.Buffs.FireWaveBuff);
+            bool hasFireWaveBuff = self.characterBody.HasBuff(Modules.Buffs.FireWaveBuff);
             self.fixedAge += self.GetDeltaTime();
 
             if (self.modelAnimator && self.modelAnimator.GetFloat("fist.hitBoxActive") > 0.5f && !self.hasAttacked)
@@ -2221,7 +2220,7 @@ namespace PrimordialMithrix.Changes
                 // On the authority, the buffed slam consumes the buff, starts two pillar rings on a
                 // coroutine and fires 12 ring crystals 20 units out. This path has no blast and no
                 // health cost, and other peers do nothing.
-                if (flag && self.isAuthority)
+                if (hasFireWaveBuff && self.isAuthority)
                 {
                     self.characterBody.RemoveBuff(Modules.Buffs.FireWaveBuff);
                     self.characterBody.StartCoroutine(FirePillarWaves(self));
@@ -2238,7 +2237,7 @@ namespace PrimordialMithrix.Changes
                     // Gives back one stock of the secondary skill.
                     self.skillLocator.secondary.AddOneStock();
                 }
-                else if (!flag)
+                else if (!hasFireWaveBuff)
                 {
                     if (self.chargeInstance)
                     {
@@ -2415,8 +2414,8 @@ namespace PrimordialMithrix.Changes
         /// </summary>
         public IEnumerator FirePillarWaves(FistSlam self)
         {
-            float vector = 360f / pillarRingCount;
-            float randomOffset = UnityEngine.Random.Range(0, vector);
+            float arc = 360f / pillarRingCount;
+            float randomOffset = UnityEngine.Random.Range(0, arc);
             FirePillarRingAuthority(self, 0, randomOffset);
             yield return new WaitForSeconds(0.6f);
             FirePillarRingAuthority(self, 1, randomOffset);
@@ -2484,12 +2483,12 @@ namespace PrimordialMithrix.Changes
                         gravityManager.body = body;
                         gravityManager.attackerBody = self.characterBody;
 
-                        GravityOrb bullseyeSearch = new GravityOrb();
-                        bullseyeSearch.origin = self.muzzleTransform.position;
-                        bullseyeSearch.target = body.mainHurtBox;
-                        bullseyeSearch.targetBody = body;
-                        bullseyeSearch.attackerBody = self.characterBody;
-                        OrbManager.instance.AddOrb(bullseyeSearch);
+                        GravityOrb gravityOrb = new GravityOrb();
+                        gravityOrb.origin = self.muzzleTransform.position;
+                        gravityOrb.target = body.mainHurtBox;
+                        gravityOrb.targetBody = body;
+                        gravityOrb.attackerBody = self.characterBody;
+                        OrbManager.instance.AddOrb(gravityOrb);
                     }
                 }
             }
@@ -2618,13 +2617,13 @@ namespace PrimordialMithrix.Changes
                         gravityManager.body = body;
                         gravityManager.attackerBody = self.characterBody;
 
-                        GravityOrb bullseyeSearch = new GravityOrb();
-                        bullseyeSearch.origin = self.characterBody.corePosition;
-                        bullseyeSearch.duration = 1f;
-                        bullseyeSearch.target = body.mainHurtBox;
-                        bullseyeSearch.targetBody = body;
-                        bullseyeSearch.attackerBody = self.characterBody;
-                        OrbManager.instance.AddOrb(bullseyeSearch);
+                        GravityOrb gravityOrb = new GravityOrb();
+                        gravityOrb.origin = self.characterBody.corePosition;
+                        gravityOrb.duration = 1f;
+                        gravityOrb.target = body.mainHurtBox;
+                        gravityOrb.targetBody = body;
+                        gravityOrb.attackerBody = self.characterBody;
+                        OrbManager.instance.AddOrb(gravityOrb);
                     }
                 }
             }
@@ -3123,13 +3122,13 @@ namespace PrimordialMithrix.Changes
                         gravityManager.body = body;
                         gravityManager.attackerBody = self.characterBody;
 
-                        GravityOrb bullseyeSearch = new GravityOrb();
-                        bullseyeSearch.origin = self.transform.position;
-                        bullseyeSearch.target = body.mainHurtBox;
-                        bullseyeSearch.duration = HoldSkyLeap.duration;
-                        bullseyeSearch.targetBody = body;
-                        bullseyeSearch.attackerBody = self.characterBody;
-                        OrbManager.instance.AddOrb(bullseyeSearch);
+                        GravityOrb gravityOrb = new GravityOrb();
+                        gravityOrb.origin = self.transform.position;
+                        gravityOrb.target = body.mainHurtBox;
+                        gravityOrb.duration = HoldSkyLeap.duration;
+                        gravityOrb.targetBody = body;
+                        gravityOrb.attackerBody = self.characterBody;
+                        OrbManager.instance.AddOrb(gravityOrb);
                     }
                 }
             }
@@ -3378,9 +3377,9 @@ namespace PrimordialMithrix.Changes
                         // Damage is ((stopwatch − 3) × 0.3 + 0.1) of full combined health: a
                         // landing at 3 s costs 10%, at 4 s 40% and at 6 s 100%. It bypasses armor
                         // and one-shot protection, so a long pull can be lethal.
-                        float newStopwatch = (this.stopwatch - duration) * 0.3f;
-                        newStopwatch += 0.1f;
-                        float damage = body.healthComponent.fullCombinedHealth * newStopwatch;
+                        float damageFraction = (this.stopwatch - duration) * 0.3f;
+                        damageFraction += 0.1f;
+                        float damage = body.healthComponent.fullCombinedHealth * damageFraction;
                         DamageType type = DamageType.BypassOneShotProtection | DamageType.BypassArmor;
                         DamageInfo damageInfo = new DamageInfo
                         {
@@ -3403,9 +3402,9 @@ namespace PrimordialMithrix.Changes
                     }
                     else if (body.modelLocator != null && body.modelLocator.modelTransform != null)
                     {
-                        GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(Modules.Effects.gravityCleanseEffect, body.transform.position, Quaternion.identity);
-                        gameObject.GetComponent<GravityCleanseEffectManager>().body = body;
-                        NetworkServer.Spawn(gameObject);
+                        GameObject cleanseEffect = UnityEngine.Object.Instantiate<GameObject>(Modules.Effects.gravityCleanseEffect, body.transform.position, Quaternion.identity);
+                        cleanseEffect.GetComponent<GravityCleanseEffectManager>().body = body;
+                        NetworkServer.Spawn(cleanseEffect);
                     }
                     this.stopwatch = 0f;
                 }
@@ -3458,9 +3457,9 @@ namespace PrimordialMithrix.Changes
                     if (this.targetBody.characterMotor && !this.targetBody.characterMotor.isGrounded) this.targetBody.AddBuff(Modules.Buffs.GravityDebuff);
                     else
                     {
-                        GameObject gameObject2 = UnityEngine.Object.Instantiate<GameObject>(Modules.Effects.gravityCleanseEffect, this.targetBody.transform.position, Quaternion.identity);
-                        gameObject2.GetComponent<GravityCleanseEffectManager>().body = this.targetBody;
-                        NetworkServer.Spawn(gameObject2);
+                        GameObject cleanseEffect = UnityEngine.Object.Instantiate<GameObject>(Modules.Effects.gravityCleanseEffect, this.targetBody.transform.position, Quaternion.identity);
+                        cleanseEffect.GetComponent<GravityCleanseEffectManager>().body = this.targetBody;
+                        NetworkServer.Spawn(cleanseEffect);
                     }
                 }
             }
