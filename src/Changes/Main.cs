@@ -85,7 +85,7 @@ namespace PrimordialMithrix.Changes
                 // free slots, picks random corners rather than always the lowest-numbered ones.
                 Util.ShuffleArray(constructIndexes);
                 int amount = 0;
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < constructIndexes.Length; i++)
                 {
                     int slot = constructIndexes[i];
                     if (constructs[slot] == null)
@@ -678,7 +678,6 @@ namespace PrimordialMithrix.Changes
         /// </summary>
         private void OnSkillRecharge(Action<GenericSkill, float, bool> orig, GenericSkill self, float dt, bool continuous)
         {
-            float ogDt = dt;
             if (self && self.characterBody && self.characterBody.inventory && self.characterBody.name.Contains("LunarGolem"))
             {
                 int attackSpeedBoosts = self.characterBody.inventory.GetItemCountEffective(RoR2Content.Items.BoostAttackSpeed);
@@ -686,7 +685,7 @@ namespace PrimordialMithrix.Changes
                 {
                     // Each BoostAttackSpeed stack adds 10%. The 5 stacks given in phase two make
                     // dt 1.5 times larger, so an 8 s cooldown finishes in about 5.3 s.
-                    dt *= 1f + (float)attackSpeedBoosts * 0.1f;
+                    dt *= 1f + attackSpeedBoosts * 0.1f;
                 }
             }
             orig(self, dt, continuous);
@@ -697,7 +696,7 @@ namespace PrimordialMithrix.Changes
         /// </summary>
         private void OnRecalcStats(CharacterBody sender, RecalculateStatsAPI.StatHookEventArgs args)
         {
-            if ((bool)sender)
+            if (sender)
             {
                 // The fog debuff halves move speed and removes 20 armor, but only when real
                 // Cripple is absent, so the two penalties never stack.
@@ -794,7 +793,6 @@ namespace PrimordialMithrix.Changes
             // is logged and that part of the method is left unchanged.
             ILCursor ilcursor = new ILCursor(il);
             MoveType moveType = MoveType.After;
-            ILLabel dest = il.DefineLabel();
 
             // Matches adaptiveArmorValue plus a local followed by the constant 400. MoveType.After
             // leaves the cursor just past the 400, so the multiply emitted next scales that
@@ -919,7 +917,6 @@ namespace PrimordialMithrix.Changes
         {
             ILCursor ilcursor = new ILCursor(il);
             MoveType moveType = MoveType.After;
-            ILLabel dest = il.DefineLabel();
             if (ilcursor.TryGotoNext(moveType,
                      x => x.MatchCallvirt<CharacterBody>("get_maxShield"),
                      x => x.MatchLdcR4(0.5f)
@@ -987,29 +984,26 @@ namespace PrimordialMithrix.Changes
                         float positionOffset = WeaponSlam.radius * 1.3f;
                         positionOffset *= positionOffset;
                         Vector3 position = muzzleTransform.position;
-                        List<Vector3> list = new List<Vector3>();
+                        List<Vector3> firedPositions = new List<Vector3>();
                         for (int i = 0; i < members.Count; i++)
                         {
                             CharacterMaster characterMaster = members[i];
-                            bool flag = characterMaster == null;
-                            if (!flag)
+                            if (characterMaster != null)
                             {
-                                bool flag2 = characterMaster.GetBody() == null;
-                                if (!flag2)
+                                if (characterMaster.GetBody() != null)
                                 {
                                     Vector3 corePosition = characterMaster.GetBody().corePosition;
-                                    float num = Mathf.Abs(corePosition.y - muzzleTransform.position.y);
-                                    bool flag3 = self.isAuthority && num <= 100 && num >= radius;
-                                    if (flag3)
+                                    float heightDifference = Mathf.Abs(corePosition.y - muzzleTransform.position.y);
+                                    if (self.isAuthority && heightDifference <= 100 && heightDifference >= radius)
                                     {
                                         position.y = corePosition.y;
                                         // && short-circuits, so only bodies within reach go on to
                                         // the dedupe check and have their positions recorded. A
                                         // second body close to a recorded position gets no second
                                         // blast.
-                                        bool flag5 = (corePosition - position).sqrMagnitude <= positionOffset &&
-                                        !DidWeAlreadyFireNearThisPosition(corePosition, positionOffset, ref list);
-                                        if (flag5)
+                                        bool shouldFire = (corePosition - position).sqrMagnitude <= positionOffset &&
+                                        !DidWeAlreadyFireNearThisPosition(corePosition, positionOffset, ref firedPositions);
+                                        if (shouldFire)
                                         {
                                             // The blast uses the slam's own damage, force and
                                             // radius at that height, so it can hit anyone near
@@ -1055,7 +1049,7 @@ namespace PrimordialMithrix.Changes
                                 fireProjectileInfo.owner = self.gameObject;
                                 fireProjectileInfo.damage = 3f * self.damageStat;
                                 fireProjectileInfo.crit = Util.CheckRoll(self.critStat, self.characterBody.master);
-                                fireProjectileInfo.damageTypeOverride = new DamageTypeCombo?(new DamageTypeCombo(DamageType.IgniteOnHit, DamageTypeExtended.Generic, DamageSource.Primary));
+                                fireProjectileInfo.damageTypeOverride = new DamageTypeCombo(DamageType.IgniteOnHit, DamageTypeExtended.Generic, DamageSource.Primary);
                                 ProjectileManager.instance.FireProjectile(fireProjectileInfo);
                             }
 
@@ -1544,7 +1538,7 @@ namespace PrimordialMithrix.Changes
             fireProjectileInfo.procChainMask = default(ProcChainMask);
             fireProjectileInfo.projectilePrefab = EnterSkyLeap.skyLeapBombPrefab;
             fireProjectileInfo.damage = self.characterBody.damage;
-            fireProjectileInfo.damageTypeOverride = new DamageTypeCombo?(new DamageTypeCombo(DamageType.BypassOneShotProtection, DamageTypeExtended.Generic, DamageSource.Special));
+            fireProjectileInfo.damageTypeOverride = new DamageTypeCombo(DamageType.BypassOneShotProtection, DamageTypeExtended.Generic, DamageSource.Special);
             fireProjectileInfo.crit = self.characterBody.RollCrit();
             fireProjectileInfo.owner = self.characterBody.gameObject;
             fireProjectileInfo.rotation = Quaternion.identity;
@@ -1667,9 +1661,9 @@ namespace PrimordialMithrix.Changes
                     Vector3 direction = Quaternion.AngleAxis(crystalCircumference * i + offset, Vector3.up) * point;
                     Vector3 pos = position + (direction * (4.0f + 6.0f * j));
                     // Each crystal leans from vertical toward the centre by
-                    // WeaponSlam.crystalRotationForward degrees; the constant converts degrees to
-                    // radians for RotateTowards.
-                    Quaternion rotation = Util.QuaternionSafeLookRotation(Vector3.RotateTowards(Vector3.up, -direction, WeaponSlam.crystalRotationForward * 0.017453292f, float.PositiveInfinity));
+                    // WeaponSlam.crystalRotationForward degrees, converted to radians for
+                    // RotateTowards.
+                    Quaternion rotation = Util.QuaternionSafeLookRotation(Vector3.RotateTowards(Vector3.up, -direction, WeaponSlam.crystalRotationForward * Mathf.Deg2Rad, float.PositiveInfinity));
                     RaycastHit raycastHit = default(RaycastHit);
                     Ray ray = new Ray(pos + Vector3.up * 5f, Vector3.down);
                     float maxDistance = 150f;
@@ -1690,7 +1684,7 @@ namespace PrimordialMithrix.Changes
                         rotation = rotation,
                         procChainMask = default(ProcChainMask),
                         crit = false,
-                        damageTypeOverride = new DamageTypeCombo?(new DamageTypeCombo(DamageType.LunarRuin, DamageTypeExtended.Generic, DamageSource.Special))
+                        damageTypeOverride = new DamageTypeCombo(DamageType.LunarRuin, DamageTypeExtended.Generic, DamageSource.Special)
                     };
                     ProjectileManager.instance.FireProjectile(fireProjectileInfo);
                 }
@@ -1884,7 +1878,6 @@ namespace PrimordialMithrix.Changes
             if (fogDamageController != null)
             {
                 bool bodyFound = false;
-                List<KeyValuePair<CharacterBody, int>> charBodyFound = new List<KeyValuePair<CharacterBody, int>>();
                 // A body counts only if the body, its transform and its health component all still
                 // exist, so destroyed bodies left in the map do not keep the ramp going.
                 foreach (KeyValuePair<CharacterBody, int> keyValuePair in fogDamageController.characterBodyToStacks)
@@ -2884,7 +2877,7 @@ namespace PrimordialMithrix.Changes
             // The lead time maps refireIndex from 0..refireCount−1 onto the lead-time range and
             // divides by aimDelay. With refireCount 3, index 1 falls halfway between minLeadTime
             // and maxLeadTime.
-            float leadTime = Util.Remap(Util.Remap((float)self.refireIndex, 0f, (float)(FireBarrage.refireCount - 1), 0f, 1f), 0f, 1f, FireBarrage.minLeadTime, FireBarrage.maxLeadTime) / self.aimDelay;
+            float leadTime = Util.Remap(Util.Remap(self.refireIndex, 0f, FireBarrage.refireCount - 1, 0f, 1f), 0f, 1f, FireBarrage.minLeadTime, FireBarrage.maxLeadTime) / self.aimDelay;
             Quaternion rotation = Quaternion.SlerpUnclamped(initialRotation, currentRotation, 1f + leadTime);
             Ray ray = new Ray(aimRay.origin, rotation * Vector3.forward);
             if (self.refireIndex == 0 && FireBarrage.dustEffectPrefab)
@@ -3334,11 +3327,11 @@ namespace PrimordialMithrix.Changes
             {
                 if (!NetworkServer.active) return;
                 if (!body) return;
-                bool flag1 = body.HasBuff(Modules.Buffs.GravityDebuff);
-                bool flag2 = body.HasBuff(Modules.Buffs.GravityIntenseDebuff);
+                bool hasGravity = body.HasBuff(Modules.Buffs.GravityDebuff);
+                bool hasIntenseGravity = body.HasBuff(Modules.Buffs.GravityIntenseDebuff);
                 // Without either buff the stopwatch keeps its value; it is reset only on landing
                 // or when the motor is missing.
-                if (!flag1 && !flag2) return;
+                if (!hasGravity && !hasIntenseGravity) return;
                 if (!body.characterMotor)
                 {
                     body.RemoveBuff(Modules.Buffs.GravityDebuff);
@@ -3359,16 +3352,15 @@ namespace PrimordialMithrix.Changes
                     EffectManager.SpawnEffect(Modules.Effects.gravityOrbArrivalEffect, effectData, true);
                 }
                 this.stopwatch += Time.fixedDeltaTime;
-                // The swap happens once per pull, because later ticks see flag2 and skip it.
-                if (this.stopwatch >= duration && !flag2)
+                // The swap happens once per pull, because later ticks see hasIntenseGravity and skip it.
+                if (this.stopwatch >= duration && !hasIntenseGravity)
                 {
                     body.RemoveBuff(Modules.Buffs.GravityDebuff);
                     body.AddBuff(Modules.Buffs.GravityIntenseDebuff);
                 }
                 // While airborne, the downward force is stopwatch × 3000 per second, and the
                 // factor doubles to 6000 after duration: at 2 s that is 6000, at 4 s it is 24000.
-                bool flag = body.characterMotor.isGrounded;
-                if (flag)
+                if (body.characterMotor.isGrounded)
                 {
                     body.RemoveBuff(Modules.Buffs.GravityDebuff);
                     body.RemoveBuff(Modules.Buffs.GravityIntenseDebuff);
@@ -3438,7 +3430,7 @@ namespace PrimordialMithrix.Changes
                 // Travel time is at least 0.02 s per unit of distance, so 100 units take 2 s
                 // unless the orb's own duration is longer (OnGiftItem sets 1 s, RemoveGravZone
                 // sets HoldSkyLeap.duration).
-                base.duration = Mathf.Max(0.02f * (float)base.distanceToTarget, base.duration);
+                base.duration = Mathf.Max(0.02f * base.distanceToTarget, base.duration);
                 EffectData effectData = new EffectData
                 {
                     origin = this.origin,
@@ -3500,22 +3492,21 @@ namespace PrimordialMithrix.Changes
                     this.hitTint = Mathf.Clamp01(1f - targetHealthComponent.timeSinceLastHit / ScreenCrippleFog.hitTintDecayTime) * hitTintScale;
                     if (targetHealthComponent.health <= 0f) this.totalStrength = 0f;
                 }
-                bool debugHealthPercentage = screenDamage.debugHealthPercentage != 0f;
-                if (debugHealthPercentage) this.healthPercentage = screenDamage.debugHealthPercentage;
+                if (screenDamage.debugHealthPercentage != 0f) this.healthPercentage = screenDamage.debugHealthPercentage;
                 float distortionStrength = this.totalStrength * screenDamage.DistortionScale * Mathf.Pow(1f - this.healthPercentage, screenDamage.DistortionPower);
                 if (screenDamage.useDebugValues) distortionStrength = screenDamage.debugDistortionValue;
                 this._screenDamageData.distortionStrength = distortionStrength;
-                distortionStrength = 0.8f;
-                if (screenDamage.useDebugValues) distortionStrength = screenDamage.debugDesatValue;
-                this._screenDamageData.desaturationStrength = distortionStrength;
-                distortionStrength = 0.5f;
+                float desaturationStrength = 0.8f;
+                if (screenDamage.useDebugValues) desaturationStrength = screenDamage.debugDesatValue;
+                this._screenDamageData.desaturationStrength = desaturationStrength;
+                float tintStrength = 0.5f;
                 // Tint example: at full health with no recent hit, 0.5 + (…) × (0 + 0) = 0.5.
                 // Right after a hit, (0.5 × TintScale + 0.2) × 0.9 is added and the sum is capped
                 // at 0.8.
-                distortionStrength += (this.totalStrength * screenDamage.TintScale + ScreenCrippleFog.tintBase) * (Mathf.Pow(1f - this.healthPercentage, screenDamage.TintPower) + this.hitTint);
-                distortionStrength = Mathf.Min(distortionStrength, 0.8f);
-                if (screenDamage.useDebugValues) distortionStrength = screenDamage.debugTintValue;
-                this._screenDamageData.tintStrength = distortionStrength;
+                tintStrength += (this.totalStrength * screenDamage.TintScale + ScreenCrippleFog.tintBase) * (Mathf.Pow(1f - this.healthPercentage, screenDamage.TintPower) + this.hitTint);
+                tintStrength = Mathf.Min(tintStrength, 0.8f);
+                if (screenDamage.useDebugValues) tintStrength = screenDamage.debugTintValue;
+                this._screenDamageData.tintStrength = tintStrength;
                 ScreenDamagePPRenderer.ExtendTemporaryProps();
             }
             /// <summary>
