@@ -11,8 +11,8 @@ using System.Collections.Generic;
 using static RoR2.BuffDef;
 using UnityEngine;
 using Addressables = UnityEngine.AddressableAssets.Addressables;
-using GameAssetRoR2 = RoR2BepInExPack.GameAssetPathsBetter.RoR2_Base_Treebot;
-using GameAssetRoR2Common = RoR2BepInExPack.GameAssetPathsBetter.RoR2_Base_Common;
+using GameAssetTreebot = RoR2BepInExPack.GameAssetPathsBetter.RoR2_Base_Treebot;
+using GameAssetCommon = RoR2BepInExPack.GameAssetPathsBetter.RoR2_Base_Common;
 
 namespace PrimordialMithrix.Modules
 {
@@ -20,8 +20,8 @@ namespace PrimordialMithrix.Modules
     {
         internal static List<BuffDef> buffDefs = new List<BuffDef>();
 
-        private static Sprite gravityIcon = Addressables.LoadAssetAsync<Sprite>(GameAssetRoR2.texBuffWeakIcon_tif).WaitForCompletion();
-        private static Sprite crippleIcon = Addressables.LoadAssetAsync<Sprite>(GameAssetRoR2Common.texBuffCrippleIcon_tif).WaitForCompletion();
+        private static Sprite gravityIcon = Addressables.LoadAssetAsync<Sprite>(GameAssetTreebot.texBuffWeakIcon_tif).WaitForCompletion();
+        private static Sprite crippleIcon = Addressables.LoadAssetAsync<Sprite>(GameAssetCommon.texBuffCrippleIcon_tif).WaitForCompletion();
 
         public static BuffDef GravityDebuff;
         public static BuffDef GravityIntenseDebuff;

@@ -166,18 +166,18 @@ namespace PrimordialMithrix.Modules
             // Scale 1.25 enlarges particle start sizes, light ranges and line and trail widths by
             // a quarter, so a start size of 2 becomes 2.5. overrideEffect true writes this sound
             // name into the existing EffectComponent.
-            GameObject newGravityEffect = CloneObject(RoR2_DLC2_Items_ExtraStatsOnLevelUp.ExtraStatsOnLevelUpEffect_prefab, "BraleriaMithrixFireWaveEffect2", new Color(0.5f, 0.7f, 1f, 1f), new Color(0.3f, 0.5f, 1f, 1f), 1.25f, 0f, true, "Play_voidJailer_death", false, true, true);
+            GameObject newFireWaveEffect = CloneObject(RoR2_DLC2_Items_ExtraStatsOnLevelUp.ExtraStatsOnLevelUpEffect_prefab, "BraleriaMithrixFireWaveEffect2", new Color(0.5f, 0.7f, 1f, 1f), new Color(0.3f, 0.5f, 1f, 1f), 1.25f, 0f, true, "Play_voidJailer_death", false, true, true);
 
-            return newGravityEffect;
+            return newFireWaveEffect;
         }
         private static GameObject CreateFireWaveEffect()
         {
             // Scale 0.75 shrinks the same values by a quarter, so a light range of 8 becomes 6;
             // like the second wave, it overrides the source EffectComponent so that it takes its
             // own sound name.
-            GameObject newGravityEffect = CloneObject(RoR2_DLC2_Seeker.Meditate7thGateVFX_prefab, "BraleriaMithrixFireWaveEffect", new Color(0.5f, 0.7f, 1f, 1f), new Color(0.3f, 0.5f, 1f, 1f), 0.75f, 0f, true, "Play_voidDevastator_spawn_close", false, true, true);
+            GameObject newFireWaveEffect = CloneObject(RoR2_DLC2_Seeker.Meditate7thGateVFX_prefab, "BraleriaMithrixFireWaveEffect", new Color(0.5f, 0.7f, 1f, 1f), new Color(0.3f, 0.5f, 1f, 1f), 0.75f, 0f, true, "Play_voidDevastator_spawn_close", false, true, true);
 
-            return newGravityEffect;
+            return newFireWaveEffect;
         }
 
 
@@ -386,8 +386,8 @@ namespace PrimordialMithrix.Modules
         /// </summary>
         static GameObject CloneObject(string originalObjectName, string newObjectName, Color color1, Color color2, float scaleMult = 1f, float colorTemp = 0f, bool colorMesh = true, string soundName = "", bool parentToTransform = false, bool recolor = true, bool overrideEffect = false, bool isTempVFX = false)
         {
-            GameObject faithLight = UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<GameObject>(originalObjectName).WaitForCompletion();
-            if (faithLight == null)
+            GameObject originalObject = UnityEngine.AddressableAssets.Addressables.LoadAssetAsync<GameObject>(originalObjectName).WaitForCompletion();
+            if (originalObject == null)
             {
                 Log.Warning(originalObjectName + " is null!");
                 return null;
@@ -395,37 +395,37 @@ namespace PrimordialMithrix.Modules
 
             // The false argument clones without network registration; CreateEffectFromObject adds
             // a NetworkIdentity afterwards.
-            GameObject newFaithLight = PrefabAPI.InstantiateClone(faithLight, newObjectName, false);
+            GameObject newObject = PrefabAPI.InstantiateClone(originalObject, newObjectName, false);
 
             // Because both components are added here, CreateEffectFromObject always finds them.
             // For clones made here, only overrideEffect decides whether the EffectComponent
             // settings change.
-            if (!newFaithLight.GetComponent<EffectComponent>())
+            if (!newObject.GetComponent<EffectComponent>())
             {
-                newFaithLight.AddComponent<EffectComponent>();
+                newObject.AddComponent<EffectComponent>();
             }
 
-            if (!newFaithLight.GetComponent<VFXAttributes>())
+            if (!newObject.GetComponent<VFXAttributes>())
             {
-                newFaithLight.AddComponent<VFXAttributes>();
+                newObject.AddComponent<VFXAttributes>();
             }
 
             // Applied to every clone whether or not the source already had VFXAttributes, so the
             // source's priority and pooling choice are replaced.
-            newFaithLight.GetComponent<VFXAttributes>().vfxPriority = VFXAttributes.VFXPriority.Medium;
-            newFaithLight.GetComponent<VFXAttributes>().DoNotPool = true;
+            newObject.GetComponent<VFXAttributes>().vfxPriority = VFXAttributes.VFXPriority.Medium;
+            newObject.GetComponent<VFXAttributes>().DoNotPool = true;
 
             if (recolor)
-                newFaithLight.Recolor(color1, color2, colorTemp, colorMesh);
+                newObject.Recolor(color1, color2, colorTemp, colorMesh);
 
             // The comparison is exact: 1 skips Resize entirely, while any other value, even
             // 1.0001, scales every size.
             if (scaleMult != 1)
-                newFaithLight.Resize(scaleMult);
+                newObject.Resize(scaleMult);
 
-            CreateEffectFromObject(newFaithLight, soundName, parentToTransform, overrideEffect);
+            CreateEffectFromObject(newObject, soundName, parentToTransform, overrideEffect);
 
-            return newFaithLight;
+            return newObject;
         }
 
         static GameObject CloneTracer(string originalTracerName, string newTracerName, Color color1, Color color2, float widthMult = 1f, float? speed = null, float? length = null)
@@ -476,7 +476,6 @@ namespace PrimordialMithrix.Modules
         /// </summary>
         public static void Recolor(this GameObject thingToColor, Color color1, Color color2, float colorTemp = 0f, bool colorMesh = true)
         {
-            bool colorAlpha = true;
             foreach (ParticleSystem particleSystem in thingToColor.GetComponentsInChildren<ParticleSystem>())
             {
                 var main = particleSystem.main;
@@ -668,30 +667,30 @@ namespace PrimordialMithrix.Modules
         /// line and trail renderers, leaving the transform scale alone. With widthMult 0.5, a light
         /// range of 10 becomes 5 and a trail start width of 1 becomes 0.5.
         /// </summary>
-        public static void Resize(this GameObject thingToColor, float widthMult)
+        public static void Resize(this GameObject thingToResize, float widthMult)
         {
-            foreach (ParticleSystem particleSystem in thingToColor.GetComponentsInChildren<ParticleSystem>())
+            foreach (ParticleSystem particleSystem in thingToResize.GetComponentsInChildren<ParticleSystem>())
             {
                 var main = particleSystem.main;
                 // Reads only the constant part of the start size and writes it back as a constant
                 // curve, so 3 with widthMult 1.5 becomes 4.5.
                 main.startSize = new ParticleSystem.MinMaxCurve(main.startSize.constant * widthMult);
             }
-            foreach (Light light in thingToColor.GetComponentsInChildren<Light>())
+            foreach (Light light in thingToResize.GetComponentsInChildren<Light>())
             {
                 light.range *= widthMult;
             }
-            foreach (ParticleSystemRenderer particleSystemRenderer in thingToColor.GetComponentsInChildren<ParticleSystemRenderer>())
+            foreach (ParticleSystemRenderer particleSystemRenderer in thingToResize.GetComponentsInChildren<ParticleSystemRenderer>())
             {
                 // The limits on on-screen particle size are scaled the same way as the start size.
                 particleSystemRenderer.maxParticleSize *= widthMult;
                 particleSystemRenderer.minParticleSize *= widthMult;
             }
-            foreach (LineRenderer lineRenderer in thingToColor.GetComponentsInChildren<LineRenderer>())
+            foreach (LineRenderer lineRenderer in thingToResize.GetComponentsInChildren<LineRenderer>())
             {
                 lineRenderer.widthMultiplier *= widthMult;
             }
-            foreach (TrailRenderer trailRenderer in thingToColor.GetComponentsInChildren<TrailRenderer>())
+            foreach (TrailRenderer trailRenderer in thingToResize.GetComponentsInChildren<TrailRenderer>())
             {
                 trailRenderer.endWidth *= widthMult;
                 trailRenderer.startWidth *= widthMult;

@@ -15,7 +15,7 @@ using Rewired.ComponentControls.Effects;
 using EntityStates.BrotherMonster;
 
 using Addressables = UnityEngine.AddressableAssets.Addressables;
-using GameAssetRoR2 = RoR2BepInExPack.GameAssetPathsBetter.RoR2_Base_Brother;
+using GameAssetBrother = RoR2BepInExPack.GameAssetPathsBetter.RoR2_Base_Brother;
 using GameAssetKarma = RoR2BepInExPack.GameAssetPathsBetter.RoR2_Base_Brother_Karma;
 using static PrimordialMithrix.Changes.Main;
 
@@ -87,28 +87,28 @@ namespace PrimordialMithrix.Modules
 
         private static void SetupFistCrystalWave()
         {
-            GameObject fistCrystalWavePrefab = PrefabAPI.InstantiateClone(Addressables.LoadAssetAsync<GameObject>(GameAssetRoR2.BrotherSunderWave__Energized_prefab).WaitForCompletion(), "BraleriaMithrixFistCrystalWave");
+            GameObject fistCrystalWavePrefab = PrefabAPI.InstantiateClone(Addressables.LoadAssetAsync<GameObject>(GameAssetBrother.BrotherSunderWave__Energized_prefab).WaitForCompletion(), "BraleriaMithrixFistCrystalWave");
 
             // The template is read from the unmodified spiraling crawler, not from the clone, and
             // its settings are copied field by field onto a new component.
-            ProjectileFireChildren fireChildrenProjectileInfo = Addressables.LoadAssetAsync<GameObject>(GameAssetKarma.KarmaSpikeCrawler__XXSmall__Spiraling_prefab).WaitForCompletion().GetComponent<ProjectileFireChildren>();
+            ProjectileFireChildren template = Addressables.LoadAssetAsync<GameObject>(GameAssetKarma.KarmaSpikeCrawler__XXSmall__Spiraling_prefab).WaitForCompletion().GetComponent<ProjectileFireChildren>();
 
             ProjectileFireChildren fireChildren = fistCrystalWavePrefab.AddComponent<ProjectileFireChildren>();
 
-            fireChildren.alignChildWithOverrideSpawn = fireChildrenProjectileInfo.alignChildWithOverrideSpawn;
+            fireChildren.alignChildWithOverrideSpawn = template.alignChildWithOverrideSpawn;
             fireChildren.childDamageCoefficient = 0.6f;
-            fireChildren.childProjectilePrefab = fireChildrenProjectileInfo.childProjectilePrefab;
-            fireChildren.childProcCoefficient = fireChildrenProjectileInfo.childProcCoefficient;
-            fireChildren.count = fireChildrenProjectileInfo.count + 3;
+            fireChildren.childProjectilePrefab = template.childProjectilePrefab;
+            fireChildren.childProcCoefficient = template.childProcCoefficient;
+            fireChildren.count = template.count + 3;
             // The duration grows with the count: with a template count of 5 the new count is 8,
             // so the template's duration is scaled by 8 / 5 = 1.6.
-            fireChildren.duration = fireChildrenProjectileInfo.duration * ((float)fireChildren.count / fireChildrenProjectileInfo.count);
+            fireChildren.duration = template.duration * ((float)fireChildren.count / template.count);
             // The wave is not destroyed when the firing duration ends.
             fireChildren.doNotDestroyOnDuration = true;
-            fireChildren.ignoreParentForChainController = fireChildrenProjectileInfo.ignoreParentForChainController;
-            fireChildren.spawnEffect = fireChildrenProjectileInfo.spawnEffect;
+            fireChildren.ignoreParentForChainController = template.ignoreParentForChainController;
+            fireChildren.spawnEffect = template.spawnEffect;
             fireChildren.useSeparateDurationForFiring = false;
-            fireChildren.useIdentityRotationForSpawnEffect = fireChildrenProjectileInfo.useIdentityRotationForSpawnEffect;
+            fireChildren.useIdentityRotationForSpawnEffect = template.useIdentityRotationForSpawnEffect;
 
             Projectiles.fistCrystalWavePrefab = fistCrystalWavePrefab;
         }
@@ -189,7 +189,7 @@ namespace PrimordialMithrix.Modules
 
             // The pillar is shown with a fire-pillar ghost. The address is cleared so the direct
             // reference is the only ghost source set.
-            projectileController.ghostPrefab = Addressables.LoadAssetAsync<GameObject>("RoR2/Base/Brother/BrotherFirePillarGhost.prefab").WaitForCompletion();
+            projectileController.ghostPrefab = Addressables.LoadAssetAsync<GameObject>(GameAssetBrother.BrotherFirePillarGhost_prefab).WaitForCompletion();
             projectileController.ghostPrefabAddress = null;
 
             ProjectileDotZone projectileDotZone = flamePillarPrefab.GetComponent<ProjectileDotZone>();
