@@ -110,24 +110,24 @@ namespace PrimordialMithrix.Changes
 			{
 				// FirstOrDefault yields null for a type without the attribute, and the null check
 				// skips that type entirely.
-				RegisterKarmaTriggerAttribute config = (RegisterKarmaTriggerAttribute)type.GetCustomAttributes(false).FirstOrDefault((object v) => v is RegisterKarmaTriggerAttribute);
-				if (config != null)
+				RegisterKarmaTriggerAttribute attribute = (RegisterKarmaTriggerAttribute)type.GetCustomAttributes(false).FirstOrDefault((object v) => v is RegisterKarmaTriggerAttribute);
+				if (attribute != null)
 				{
-					ConfigEntry<int> section = KarmaTriggerConfig(config.identifier, config.karmaReward);
-					Log.Message(section.Definition.Key + "   " + section.Value);
+					ConfigEntry<int> entry = KarmaTriggerConfig(attribute.identifier, attribute.karmaReward);
+					Log.Message(entry.Definition.Key + "   " + entry.Value);
 
 
 					// A configured reward of zero or less leaves the trigger out of karmaDefs. No
 					// definition is ever registered for it.
-					if (section.Value > 0)
+					if (entry.Value > 0)
 					{
 						// With no expansion name the requirement stays null. Otherwise it is
 						// looked up by name, for example "DLC4" for BraleriaProvidenceTrigger.
-						RoR2.ExpansionManagement.ExpansionDef require = !string.IsNullOrEmpty(config.requiredExpansionName) ? RoR2.ExpansionManagement.ExpansionCatalog.FindByName(config.requiredExpansionName) : null;
+						RoR2.ExpansionManagement.ExpansionDef require = !string.IsNullOrEmpty(attribute.requiredExpansionName) ? RoR2.ExpansionManagement.ExpansionCatalog.FindByName(attribute.requiredExpansionName) : null;
 						KarmaTriggerDef def = new KarmaTriggerDef
 						{
-							identifier = config.identifier,
-							baseKarmaReward = section.Value,
+							identifier = attribute.identifier,
+							baseKarmaReward = entry.Value,
 							requiredExpansion = require,
 							type = type
 						};
@@ -148,8 +148,7 @@ namespace PrimordialMithrix.Changes
 			// "BraleriaPillarSkipTrigger" is stored as "PillarSkipTrigger". Every identifier declared
 			// in this class is longer than eight characters.
 			string correctedIdentifier = identifier.Remove(0, 8);
-			ConfigEntry<int> section = Config.cfg.Bind<int>("Karma Triggers", correctedIdentifier, value, "Sets the amount of Karma to recieve from this trigger. Set to 0 to disable the trigger.");
-			return section;
+			return Config.cfg.Bind<int>("Karma Triggers", correctedIdentifier, value, "Sets the amount of Karma to recieve from this trigger. Set to 0 to disable the trigger.");
         }
 
 		/// <summary>

@@ -3182,9 +3182,9 @@ namespace PrimordialMithrix.Changes
             /// </summary>
             public Vector3 GetPointOnCircle(Vector3 center, float radius, float angle)
             {
-                float x = (angle * Mathf.Deg2Rad);
-                float newX = center.x + radius * Mathf.Sin(x);
-                float newZ = center.z + radius * Mathf.Cos(x);
+                float radians = angle * Mathf.Deg2Rad;
+                float newX = center.x + radius * Mathf.Sin(radians);
+                float newZ = center.z + radius * Mathf.Cos(radians);
                 return new Vector3(newX, center.y, newZ);
             }
 

@@ -107,14 +107,12 @@ namespace PrimordialMithrix.Modules
         {
             // The result is base + stack × (count − 1). For example, base 12, stack 1 and count 3
             // give 11 + 3 = 14, and a count of 1 always returns base.
-            float GetStats = (baseStat - stackStat) + (stackStat * itemCount);
-            return GetStats;
+            return (baseStat - stackStat) + (stackStat * itemCount);
         }
 
         public static int GetStackedStatsInt(int baseStat, int stackStat, int itemCount)
         {
-            int GetStats = (baseStat - stackStat) + (stackStat * itemCount);
-            return GetStats;
+            return (baseStat - stackStat) + (stackStat * itemCount);
         }
 
         // 50% -> 1 - (1 - 0.5) (1 + 1 - (1 - 0.5)) / (1 - (1 - 0.5)) - 2
@@ -122,8 +120,8 @@ namespace PrimordialMithrix.Modules
         {
             // This works out to 1 + (count − 1) × f / (1 − f). For f = 0.5 the complement is 0.5
             // and div is 1.5 / 0.5 − 2 = 1, so three items give 1 × 2 + 1 = 3.
-            float compliment = 1f - baseFraction;
-            float div = (1 + compliment) / compliment - 2;
+            float complement = 1f - baseFraction;
+            float div = (1 + complement) / complement - 2;
             div *= (itemCount - 1);
             div += 1;
 
