@@ -78,14 +78,14 @@ public class BossTests
         FogDamageController fog = fogPrefab.GetComponent<FogDamageController>();
         Assert.Equal((0.05f, 0.25f, 0.025f, DamageColorIndex.Nearby, Buffs.CrippleFogDebuff, 0.5f),
             (fog.healthFractionPerSecond, fog.tickPeriodSeconds, fog.healthFractionRampCoefficientPerSecond, fog.tickDamageColorIndex, fog.dangerBuffDef, fog.dangerBuffDuration));
-        foreach ((GameObject zone, Material material, float radius) in new[] { (zonePrefab, zoneMat, 10f), (zonePrefab2, zoneMat2, 300f) })
+        foreach ((GameObject zone, Material material, float radius) in new[] { (zonePrefab, zoneMat, 10f), (outerZonePrefab, outerZoneMat, 300f) })
         {
             SphereZone sphereZone = zone.GetComponent<SphereZone>();
             Assert.Equal((radius, 2f, Vector3.one * radius), (sphereZone.radius, sphereZone.indicatorSmoothTime, sphereZone.rangeIndicator.localScale));
             Assert.Same(zone.transform, sphereZone.rangeIndicator.parent);
             Assert.All(zone.GetComponentsInChildren<MeshRenderer>(), r => Assert.Same(material, r.material));
         }
-        Assert.Equal(new Color(0f, 0f, 1f), zoneMat2.color);
+        Assert.Equal(new Color(0f, 0f, 1f), outerZoneMat.color);
     }
 
     [Fact]

@@ -147,15 +147,15 @@ namespace PrimordialMithrix.Changes
         /// Energized wave variant. ConvertToShockwave swaps its movement component as it does for
         /// the plain wave; only its ground-snap leniency is changed afterwards.
         /// </summary>
-        private static GameObject shockwavePrefab2 = Addressables.LoadAssetAsync<GameObject>(GameAssetPathsBetter.RoR2_Base_Brother.BrotherSunderWave__Energized_prefab).WaitForCompletion();
-        private static GameObject shockwaveGhost2 = Addressables.LoadAssetAsync<GameObject>(GameAssetPathsBetter.RoR2_Base_Brother.BrotherSunderWave__Energized_Ghost_prefab).WaitForCompletion();
+        private static GameObject energizedShockwavePrefab = Addressables.LoadAssetAsync<GameObject>(GameAssetPathsBetter.RoR2_Base_Brother.BrotherSunderWave__Energized_prefab).WaitForCompletion();
+        private static GameObject energizedShockwaveGhost = Addressables.LoadAssetAsync<GameObject>(GameAssetPathsBetter.RoR2_Base_Brother.BrotherSunderWave__Energized_Ghost_prefab).WaitForCompletion();
 
         /// <summary>
         /// Both shard prefabs, and the hurt spike from Modules.Projectiles, receive the same light,
         /// acceleration and steering edits in ModifyShard.
         /// </summary>
         private static GameObject shardPrefab = Addressables.LoadAssetAsync<GameObject>(GameAssetPathsBetter.RoR2_Base_Brother.LunarShardProjectile_prefab).WaitForCompletion();
-        private static GameObject shardPrefab2 = Addressables.LoadAssetAsync<GameObject>(GameAssetPathsBetter.RoR2_Base_Brother_Karma.LunarShardProjectileKarma_prefab).WaitForCompletion();
+        private static GameObject karmaShardPrefab = Addressables.LoadAssetAsync<GameObject>(GameAssetPathsBetter.RoR2_Base_Brother_Karma.LunarShardProjectileKarma_prefab).WaitForCompletion();
 
         /// <summary>
         /// ModifyProjectiles removes the decal child from the ult line ghost.
@@ -165,9 +165,9 @@ namespace PrimordialMithrix.Changes
 
         private static GameObject flamePillarPrefab = Addressables.LoadAssetAsync<GameObject>(GameAssetPathsBetter.RoR2_Base_Brother.BrotherFirePillar_prefab).WaitForCompletion();
 
-        private static GameObject crawlerPrefab1 = Addressables.LoadAssetAsync<GameObject>(GameAssetPathsBetter.RoR2_Base_Brother_Karma.LunarCrawlerLeft_prefab).WaitForCompletion();
-        private static GameObject crawlerPrefab2 = Addressables.LoadAssetAsync<GameObject>(GameAssetPathsBetter.RoR2_Base_Brother_Karma.LunarCrawlerRight_prefab).WaitForCompletion();
-        private static GameObject crawlerPrefab3 = Addressables.LoadAssetAsync<GameObject>(GameAssetPathsBetter.RoR2_Base_Brother_Karma.LunarCrawlerWeaponSlam_prefab).WaitForCompletion();
+        private static GameObject crawlerLeftPrefab = Addressables.LoadAssetAsync<GameObject>(GameAssetPathsBetter.RoR2_Base_Brother_Karma.LunarCrawlerLeft_prefab).WaitForCompletion();
+        private static GameObject crawlerRightPrefab = Addressables.LoadAssetAsync<GameObject>(GameAssetPathsBetter.RoR2_Base_Brother_Karma.LunarCrawlerRight_prefab).WaitForCompletion();
+        private static GameObject crawlerSlamPrefab = Addressables.LoadAssetAsync<GameObject>(GameAssetPathsBetter.RoR2_Base_Brother_Karma.LunarCrawlerWeaponSlam_prefab).WaitForCompletion();
         private static GameObject crawlerGhost = Addressables.LoadAssetAsync<GameObject>(GameAssetPathsBetter.RoR2_Base_Brother_Karma.LunarCrawlerGhost_prefab).WaitForCompletion();
 
         private static GameObject crystalTrailPrefab = Addressables.LoadAssetAsync<GameObject>(GameAssetPathsBetter.RoR2_Base_Brother_Karma.KarmaSpikeCrawler__XXSmall__Spiraling_prefab).WaitForCompletion();
@@ -244,7 +244,7 @@ namespace PrimordialMithrix.Changes
             // Conversion must come first. The ProjectileShockwaveController fields set on the next
             // lines exist only after ConvertToShockwave has added the component.
             ConvertToShockwave(shockwavePrefab);
-            ConvertToShockwave(shockwavePrefab2);
+            ConvertToShockwave(energizedShockwavePrefab);
 
             // With these values the plain wave travels 60 × 6 = 360 units before its timer
             // destroys it, unless it loses contact with the ground sooner.
@@ -253,7 +253,7 @@ namespace PrimordialMithrix.Changes
             // Raising heightLeniancy from the default 5 to 15 lets the energized wave climb steps
             // of up to 15 units and drop up to 40 (25 plus the leniency) before it finds no ground
             // and is destroyed.
-            shockwavePrefab2.GetComponent<ProjectileShockwaveController>().heightLeniancy = 15f;
+            energizedShockwavePrefab.GetComponent<ProjectileShockwaveController>().heightLeniancy = 15f;
             ShockwaveScale(shockwavePrefab);
             // Inheriting scale makes the visible ghost grow along with the projectile that
             // ShockwaveScale widens.
@@ -262,7 +262,7 @@ namespace PrimordialMithrix.Changes
             // ModifyShard uses GetComponent<ProjectileSteerTowardTarget> without a null check, so
             // every prefab passed here must already carry that component.
             ModifyShard(shardPrefab);
-            ModifyShard(shardPrefab2);
+            ModifyShard(karmaShardPrefab);
             ModifyShard(Modules.Projectiles.hurtSpikePrefab);
             // GetComponent returns the first ProjectileIncreaseSpeedOverTime on the hurt spike, so
             // this removes one such component right after ModifyShard has added one.
@@ -1816,10 +1816,10 @@ namespace PrimordialMithrix.Changes
             {
                 safeZoneInstance = UnityEngine.Object.Instantiate<GameObject>(zonePrefab, self.childLocator.FindChild("CenterOfArena").position, self.childLocator.FindChild("CenterOfArena").rotation);
                 safeZoneInstance.GetComponent<SphereZone>().radius = 145;
-                safeZoneInstance2 = UnityEngine.Object.Instantiate<GameObject>(zonePrefab2, self.childLocator.FindChild("CenterOfArena").position, self.childLocator.FindChild("CenterOfArena").rotation);
-                safeZoneInstance2.GetComponent<SphereZone>().radius = 145;
+                outerSafeZoneInstance = UnityEngine.Object.Instantiate<GameObject>(outerZonePrefab, self.childLocator.FindChild("CenterOfArena").position, self.childLocator.FindChild("CenterOfArena").rotation);
+                outerSafeZoneInstance.GetComponent<SphereZone>().radius = 145;
                 NetworkServer.Spawn(safeZoneInstance);
-                NetworkServer.Spawn(safeZoneInstance2);
+                NetworkServer.Spawn(outerSafeZoneInstance);
             }
 
             GameObject obstacleParent = self.childLocator.FindChild("BlockingPillars").gameObject;
@@ -1913,15 +1913,15 @@ namespace PrimordialMithrix.Changes
         /// </summary>
         public void CreateFogPrefab()
         {
-            FogDamageController fogdam = fogPrefab.GetComponent<FogDamageController>();
+            FogDamageController fogDamage = fogPrefab.GetComponent<FogDamageController>();
             // The fog deals 5% of health per second in 0.25 s ticks (1.25% per tick), the rate
             // grows by 2.5% per second, and it applies a 0.5 s CrippleFogDebuff.
-            fogdam.healthFractionPerSecond = 0.05f;
-            fogdam.tickPeriodSeconds = 0.25f;
-            fogdam.healthFractionRampCoefficientPerSecond = 0.025f;
-            fogdam.tickDamageColorIndex = DamageColorIndex.Nearby;
-            fogdam.dangerBuffDef = Modules.Buffs.CrippleFogDebuff;
-            fogdam.dangerBuffDuration = 0.5f;
+            fogDamage.healthFractionPerSecond = 0.05f;
+            fogDamage.tickPeriodSeconds = 0.25f;
+            fogDamage.healthFractionRampCoefficientPerSecond = 0.025f;
+            fogDamage.tickDamageColorIndex = DamageColorIndex.Nearby;
+            fogDamage.dangerBuffDef = Modules.Buffs.CrippleFogDebuff;
+            fogDamage.dangerBuffDuration = 0.5f;
 
             // Logs each material name, then gives every renderer in the inner zone the arena wall
             // material.
@@ -1930,24 +1930,24 @@ namespace PrimordialMithrix.Changes
                 Log.Message(mesh.material.name);
                 mesh.material = zoneMat;
             }
-            SphereZone szzone = zonePrefab.GetComponent<SphereZone>();
+            SphereZone safeZone = zonePrefab.GetComponent<SphereZone>();
             // Inner zone prefab radius 10 with a matching indicator scale; phase four sets the
             // instances to 145. indicatorSmoothTime 2 smooths changes of the indicator's size.
-            szzone.rangeIndicator.localScale = Vector3.one * 10;
-            szzone.radius = 10;
-            szzone.indicatorSmoothTime = 2;
+            safeZone.rangeIndicator.localScale = Vector3.one * 10;
+            safeZone.radius = 10;
+            safeZone.indicatorSmoothTime = 2;
 
-            foreach (MeshRenderer mesh in zonePrefab2.GetComponentsInChildren<MeshRenderer>())
+            foreach (MeshRenderer mesh in outerZonePrefab.GetComponentsInChildren<MeshRenderer>())
             {
-                mesh.material = zoneMat2;
+                mesh.material = outerZoneMat;
                 // Assigning the material and then reading it back to set the colour tints that
                 // renderer's material blue.
                 mesh.material.color = new Color(0, 0, 1);
             }
-            SphereZone szzone2 = zonePrefab2.GetComponent<SphereZone>();
-            szzone2.rangeIndicator.localScale = Vector3.one * 300;
-            szzone2.radius = 300;
-            szzone2.indicatorSmoothTime = 2;
+            SphereZone outerSafeZone = outerZonePrefab.GetComponent<SphereZone>();
+            outerSafeZone.rangeIndicator.localScale = Vector3.one * 300;
+            outerSafeZone.radius = 300;
+            outerSafeZone.indicatorSmoothTime = 2;
         }
 
         /// <summary>
@@ -1956,9 +1956,9 @@ namespace PrimordialMithrix.Changes
         /// </summary>
         public static GameObject fogPrefab = PrefabAPI.InstantiateClone(Addressables.LoadAssetAsync<GameObject>(GameAssetPathsBetter.RoR2_Base_arena.ArenaFogDamager_prefab).WaitForCompletion(), "BraleriaMithrixFogDamagePrefab");
         public static GameObject zonePrefab = PrefabAPI.InstantiateClone(Addressables.LoadAssetAsync<GameObject>(GameAssetPathsBetter.RoR2_DLC4.DreadFogSafeZone_prefab).WaitForCompletion(), "BraleriaMithrixFogSafeZonePrefab");
-        public static GameObject zonePrefab2 = PrefabAPI.InstantiateClone(Addressables.LoadAssetAsync<GameObject>(GameAssetPathsBetter.RoR2_DLC4.DreadFogSafeZone_prefab).WaitForCompletion(), "BraleriaMithrixFogSafeZonePrefab2");
+        public static GameObject outerZonePrefab = PrefabAPI.InstantiateClone(Addressables.LoadAssetAsync<GameObject>(GameAssetPathsBetter.RoR2_DLC4.DreadFogSafeZone_prefab).WaitForCompletion(), "BraleriaMithrixFogSafeZonePrefab2");
         public static Material zoneMat = Addressables.LoadAssetAsync<Material>(GameAssetPathsBetter.RoR2_Base_moon.matMoonArenaWall_mat).WaitForCompletion();
-        public static Material zoneMat2 = Addressables.LoadAssetAsync<Material>(GameAssetPathsBetter.RoR2_Base_Brother_Karma.matLunarTornado_mat).WaitForCompletion();
+        public static Material outerZoneMat = Addressables.LoadAssetAsync<Material>(GameAssetPathsBetter.RoR2_Base_Brother_Karma.matLunarTornado_mat).WaitForCompletion();
 
         /// <summary>
         /// After the hooked death entry, destroys the fog and disables both safe zones' SphereZone
@@ -1976,9 +1976,9 @@ namespace PrimordialMithrix.Changes
             {
                 safeZoneInstance.GetComponent<SphereZone>().enabled = false;
             }
-            if (safeZoneInstance2)
+            if (outerSafeZoneInstance)
             {
-                safeZoneInstance2.GetComponent<SphereZone>().enabled = false;
+                outerSafeZoneInstance.GetComponent<SphereZone>().enabled = false;
             }
 
         }
@@ -1988,7 +1988,7 @@ namespace PrimordialMithrix.Changes
         /// is registered with the fog.
         /// </summary>
         public GameObject safeZoneInstance;
-        public GameObject safeZoneInstance2;
+        public GameObject outerSafeZoneInstance;
         /// <summary>
         /// At effective karma 8 or more, a newly added boss member shows the subtitle token
         /// registered in Initialize.
