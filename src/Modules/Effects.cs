@@ -224,11 +224,6 @@ namespace PrimordialMithrix.Modules
                 particleSystemRenderer.maxParticleSize *= 0.5f;
             }
 
-            foreach (ParticleSystem particleSystem in newGravityEffect.GetComponentsInChildren<ParticleSystem>())
-            {
-                var main = particleSystem.main;
-            }
-
             newGravityEffect.AddComponent<GravityCleanseEffectManager>();
 
             return newGravityEffect;
