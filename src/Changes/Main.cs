@@ -3353,7 +3353,8 @@ namespace PrimordialMithrix.Changes
                     EffectManager.SpawnEffect(Modules.Effects.gravityOrbArrivalEffect, effectData, true);
                 }
                 this.stopwatch += Time.fixedDeltaTime;
-                // The swap happens once per pull, because later ticks see hasIntenseGravity and skip it.
+                // The swap happens once per pull, because later ticks see hasIntenseGravity and skip
+                // it.
                 if (this.stopwatch >= duration && !hasIntenseGravity)
                 {
                     body.RemoveBuff(Modules.Buffs.GravityDebuff);
